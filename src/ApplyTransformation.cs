@@ -5,14 +5,11 @@ using GeometryLib;
 using System;
 using LibraLib;
 using System.Collections.Generic;
-using LibraGH.Attributes.Transformation;
 using Grasshopper.Kernel.Special;
 using System.Drawing;
-using LibraGraphics;
 using LibraGH.Properties;
 using GH_IO.Serialization;
 using System.Windows.Forms;
-using Grasshopper.Kernel.Geometry;
 
 namespace LibraGH.Integration
 {
@@ -172,7 +169,7 @@ namespace LibraGH.Integration
                             if (copy_model.NumberInterimForces > 0)
                             {
                                 ForceSet selected_force_set = new ForceSet();
-                                LibraLib.EntropyRate applied_entropy_rate = LibraLib.EntropyRate.unset;
+                                LibraLib.EntropyRate applied_entropy_rate = LibraLib.EntropyRate.Unset;
                                
                                 if (forceS.forceSelectionRule == ForceSelectionRule.entropy_rate)
                                 {

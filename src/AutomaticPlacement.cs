@@ -18,7 +18,7 @@ namespace LibraGH.Integration
         public AutomaticPlacement()
           : base("Automatic Placement", "AutomaticPlacement",
               "Automatic placement of the necessary components to construct a policy",
-              BaseComponent.ComponentCategory.Transform, GH_Exposure.quarternary, Resources.icon_automatic_placement_24x24)
+              ComponentCategory.Transform, GH_Exposure.quarternary, Resources.icon_automatic_placement_24x24)
         { }
 
 

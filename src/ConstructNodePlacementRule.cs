@@ -4,7 +4,6 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using LibraLib;
 using Rhino.Geometry;
-using Grasshopper.Kernel.Parameters.Hints;
 using Grasshopper.Kernel.Types;
 using GeometryLib;
 using GH_IO.Serialization;
@@ -26,7 +25,7 @@ namespace LibraGH.Integration
         public ConstructNodePlacementRule()
           : base("Construct Node Placement Rule", "NodePRule",
               "Construct a node placement rule",
-              BaseComponent.ComponentCategory.Transform, GH_Exposure.primary, Resources.icon_node_placement_rule)
+              ComponentCategory.Transform, GH_Exposure.primary, Resources.icon_node_placement_rule)
         { }
 
         public override void AddedToDocument(GH_Document document)
@@ -105,9 +104,9 @@ namespace LibraGH.Integration
             nodePrule = NodePlacementRule.Undefined;
 
             int ruleIndex;
-            // The upper bound counts Undefined, so it is one larger than the number of list
-            // values.
-            if (GH_Converter.TryGetItem(DA, 0, out ruleIndex) && ruleIndex >= 0 && ruleIndex <= Enum.GetNames(typeof(NodePlacementRule)).Length - 1)
+            // The upper bound leaves Undefined out: an index that maps to no rule is an error, as
+            // CallBack would otherwise re-solve for ever.
+            if (GH_Converter.TryGetItem(DA, 0, out ruleIndex) && ruleIndex >= 0 && ruleIndex < Enum.GetNames(typeof(NodePlacementRule)).Length - 1)
             {
                 nodePrule = TransformationHelper.RemapNodePlacementRule(ruleIndex);
                 if (nodePrule == NodePlacementRule.P_Q_Connect)
@@ -234,7 +233,7 @@ namespace LibraGH.Integration
                 }
 
             }
-            else if (nodePrule == NodePlacementRule.P_Q_BoundaryConnection)
+            else if (nodePrule == NodePlacementRule.P_Q_BoundaryConnection || nodePrule == NodePlacementRule.Random || nodePrule == NodePlacementRule.end_node)
             {
                 // These rules take no third input; while a stale one is still present the solve
                 // reports an error until CallBack removes it.
@@ -318,7 +317,7 @@ namespace LibraGH.Integration
                 }
                 Params.RegisterInputParam(CreateRandomSeed(GH_ParameterSide.Input, 2));
             }
-            else if (nodePrule == NodePlacementRule.P_Q_BoundaryConnection || nodePrule == NodePlacementRule.EntasisRemove)
+            else if (nodePrule == NodePlacementRule.P_Q_BoundaryConnection || nodePrule == NodePlacementRule.EntasisRemove || nodePrule == NodePlacementRule.Random || nodePrule == NodePlacementRule.end_node)
             {
                 if (Params.Input.Count == 2)
                     return;

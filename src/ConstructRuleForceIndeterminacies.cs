@@ -92,9 +92,9 @@ namespace LibraGH.Integration
         {
             if (GH_Converter.TryGetItem<int>(DA, 0, out int index))
             {
-                // The upper bound counts every enum name including Undefined, so it is one higher
-                // than the number of items in the dropdown.
-                if (index >= 0 && index <= Enum.GetNames(typeof(ForceIndeterminaciesRule)).Length - 1)
+                // The upper bound leaves Undefined out, so it equals the number of items in the
+                // dropdown.
+                if (index >= 0 && index < Enum.GetNames(typeof(ForceIndeterminaciesRule)).Length - 1)
                 {
                     forceIrule = TransformationHelper.RemapForceIndeterminaciesRule(index);
                 }
@@ -113,7 +113,7 @@ namespace LibraGH.Integration
                     int? result = null;
                     int.TryParse(data, out int d);
                     result = d;
-                    if (result >= 0 && result <= Enum.GetNames(typeof(ForceIndeterminaciesRule)).Length - 1)  
+                    if (result >= 0 && result < Enum.GetNames(typeof(ForceIndeterminaciesRule)).Length - 1)  
                     {
                         forceIrule = TransformationHelper.RemapForceIndeterminaciesRule(result);
                     }

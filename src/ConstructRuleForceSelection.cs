@@ -167,9 +167,9 @@ namespace LibraGH.Integration
       {
         foreach (var item in listInt)
         {
-          // The range check counts every enum name, including the ones hidden from the value list.
-          // A wired integer up to the full enum count minus one passes here.
-          if (item >= 0 && item <= Enum.GetNames(typeof(ForceSelectionRule)).Length-1)
+          // The range check leaves Undefined out, so only indices that map to a rule pass; an
+          // Undefined rule would make CallBack re-solve for ever.
+          if (item >= 0 && item < Enum.GetNames(typeof(ForceSelectionRule)).Length-1)
           {
             forceSIdx.Add(TransformationHelper.RemapForceSelectionRule(item));
           }

@@ -87,9 +87,9 @@ namespace LibraGH.Integration
             // user input 
             if (DA.TryGetItem(0, out int id))
             {
-                // Any id within the enum count is accepted. An id that maps to a type with no case
-                // below outputs the default constraint.
-                if (id >= 0 && id <= Enum.GetNames(typeof(ConstraintType)).Length - 1)
+                // Only ids that map to a constraint type are accepted; Undefined would make
+                // CallBack re-solve for ever.
+                if (id >= 0 && id < Enum.GetNames(typeof(ConstraintType)).Length - 1)
                 {
                     transfConstraint = TransformationHelper.RemapTransformationConstraint(id);
                 }

@@ -4,14 +4,13 @@ using System.Linq;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using LibraLib;
-using LibraLib.Exceptions;
 using GeometryLib;
 
 namespace LibraGH.Integration
 {
     /// <summary>
-    /// Component with a model input and an optional bar identifier input; it only registers
-    /// parameters and keeps four label toggles for drawing.
+    /// Component with a model input and an optional bar identifier input; it replaces the bar by
+    /// its axial actions and draws the model with four label toggles.
     /// </summary>
     public class DeconstructBar : ModelDispComponent
     {
@@ -57,6 +56,26 @@ namespace LibraGH.Integration
                                          nickname: "Model",
                                          description: "The Model whose bar has been deconstructed",
                                          access: GH_ParamAccess.item);
+        }
+
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            if (!DA.TryGetItem(0, out Model model)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The model input is not valid."); return; }
+
+            // No identifier leaves the model unchanged; otherwise the bar is replaced by its two
+            // axial actions as interim forces at its ends.
+            object id = null;
+            if (DA.GetData(1, ref id))
+            {
+                var bars = model.Bars.ToList();
+                int i = Selection.Index(id, bars.Count, o => o is Bar b ? bars.FindIndex(x => SelectBar.SameBar(x, b)) : -1);
+                if (i < 0) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The bar identifier is not valid or out of range."); return; }
+                model = new Model(model, bars[i]);
+            }
+            DA.SetData(0, model);
+
+            painter.Init();
+            painter.BuildModel(model, show_node_labels, show_force_labels, show_bar_labels, show_magni_labels);
         }
 
         public override Guid ComponentGuid => new Guid("A92B70B3-090A-49F3-A586-3A6E806ADC58"); 

@@ -48,7 +48,7 @@ namespace LibraGH.Integration
         /// Initializes the ForcesSetDomain component.
         /// </summary>
         public ForceSetDomains()
-        : base("Force Set Domains", "ForceSetDomains", "Get the domains of a force set", ComponentCategory.Forceset, GH_Exposure.primary, Properties.Resources.icon_forceset_domain)
+        : base("Force Set Domains", "ForceSetDomains", "Get the domains of a force set", ComponentCategory.ForceSet, GH_Exposure.primary, Properties.Resources.icon_forceset_domain)
         {
         }
 

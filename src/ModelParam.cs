@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Rhino.Geometry;
-using Rhino.Geometry.Collections;
 using LibraLib;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Rhino.Display;
 using Rhino.Geometry;
-using Rhino.Geometry.Collections;
 using GH_IO.Serialization;
 using GUI = Grasshopper.GUI;
 using Grasshopper;

@@ -2,7 +2,6 @@ using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System;
 using LibraLib;
-using LibraLib.Exceptions;
 using System.Collections.Generic;
 using GeometryLib;
 using Grasshopper.Kernel.Special;

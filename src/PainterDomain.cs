@@ -1,15 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using Grasshopper.Kernel;
 using LibraLib;
 using Rhino;
 using Rhino.Display;
 using Rhino.Geometry;
 using Rhino.DocObjects;
-using Rhino.Runtime;
 
-using LibraGH.Classes;
 
 namespace LibraGH.Integration
 {
@@ -136,6 +135,18 @@ namespace LibraGH.Integration
 
         public void Bake(RhinoDoc doc, List<Guid> obj_ids)
         {
+            // Points are baked as the numbered dots of the preview, regions as hatch and border.
+            for (int i = 0; i < PtsIn.Count; i++)
+                obj_ids.Add(doc.Objects.AddTextDot(new TextDot(Convert.ToString(i), PtsIn[i].Item1), PainterModel.ColorAttributes(PtsIn[i].Item3)));
+            for (int j = 0; j < PtsOut.Count; j++)
+                obj_ids.Add(doc.Objects.AddTextDot(new TextDot(Convert.ToString(j), PtsOut[j].Item1), PainterModel.ColorAttributes(PtsOut[j].Item3)));
+            foreach (Tuple<LineCurve, Color, int> curve in SegsIn.Concat(SegsOut))
+                obj_ids.Add(doc.Objects.AddCurve(curve.Item1, PainterModel.ColorAttributes(curve.Item2)));
+            foreach (Tuple<Curve, Hatch, Color, Color, int> region in RegionsIn.Concat(RegionsOut))
+            {
+                obj_ids.Add(doc.Objects.AddHatch(region.Item2, PainterModel.ColorAttributes(region.Item3)));
+                obj_ids.Add(doc.Objects.AddCurve(region.Item1, PainterModel.ColorAttributes(region.Item4)));
+            }
         }
         public void BuildDomain(Domain domain, int seg_thickness, double hatch_scale, double hatch_rotation)
         {

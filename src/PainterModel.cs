@@ -8,7 +8,6 @@ using Rhino;
 using Rhino.Display;
 using Rhino.Geometry;
 using Rhino.DocObjects;
-using Rhino.Runtime;
 
 using GeometryLib;
 namespace LibraGH.Integration
@@ -125,6 +124,15 @@ namespace LibraGH.Integration
 
         public void Bake(RhinoDoc doc, List<Guid> obj_ids)
         {
+            // Each item keeps its preview colour; arrowheads exist only in the preview.
+            foreach (Tuple<Mesh, Color> msh in Faces)
+                obj_ids.Add(doc.Objects.AddMesh(msh.Item1, ColorAttributes(msh.Item2)));
+            foreach (Tuple<Line, Color, int> ln in Lines)
+                obj_ids.Add(doc.Objects.AddLine(ln.Item1, ColorAttributes(ln.Item2)));
+            foreach (Tuple<Arc, Color, int> arc in Arcs)
+                obj_ids.Add(doc.Objects.AddArc(arc.Item1, ColorAttributes(arc.Item2)));
+            foreach (Tuple<TextDot, Color, Color, Color> lbl in Labels)
+                obj_ids.Add(doc.Objects.AddTextDot(lbl.Item1, ColorAttributes(lbl.Item3)));
         }
 
         #region Builders
@@ -239,6 +247,10 @@ namespace LibraGH.Integration
         #endregion
 
         #region Utils
+        internal static ObjectAttributes ColorAttributes(Color color)
+        {
+            return new ObjectAttributes { ColorSource = ObjectColorSource.ColorFromObject, ObjectColor = color };
+        }
         /// <summary>
         /// The ID label keeps the instance fill colour and gets its text and border colours from
         /// the bar or force colour.

@@ -1,7 +1,9 @@
 using System;
 using Grasshopper.Kernel;
-using LibraGH.Attributes.Selection;
 using LibraLib;
+using System.Collections.Generic;
+using System.Linq;
+using GeometryLib;
 
 namespace LibraGH.Integration
 {
@@ -36,6 +38,44 @@ namespace LibraGH.Integration
             pManager.AddGenericParameter("End node object", "EndNodeObj", "The end node object connected by the bar", GH_ParamAccess.list);
             pManager.AddNumberParameter("Length", "Length", "The length of the bar", GH_ParamAccess.list);
             pManager.AddNumberParameter("Force magnitude", "Magnitude", "The force magnitude in the bar, positive if the bar is in compression, negative otherwise.", GH_ParamAccess.list);
+        }
+
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            if (!DA.TryGetItem(0, out Model model)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The model input is not valid."); return; }
+
+            // No identifier selects every bar.
+            var bars = model.Bars.ToList();
+            object id = null;
+            var ids = DA.GetData(1, ref id)
+                ? new List<int> { Selection.Index(id, bars.Count, o => o is Bar b ? bars.FindIndex(x => SameBar(x, b)) : -1) }
+                : Enumerable.Range(0, bars.Count).ToList();
+            if (ids.Contains(-1)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The bar identifier is not valid or out of range."); return; }
+
+            var selected = ids.Select(i => bars[i]).ToList();
+            DA.SetDataList(0, selected);
+            DA.SetDataList(1, selected.Select(b => b.Name));
+            DA.SetDataList(2, selected.Select(b => b.StartNode));
+            DA.SetDataList(3, selected.Select(b => b.EndNode));
+            DA.SetDataList(4, selected.Select(b => b.Length));
+            DA.SetDataList(5, selected.Select(b => b.ForceMagnitude));
+
+            painter.Init();
+            foreach (int i in ids)
+            {
+                painter.BuildBar(bars[i], true);
+                if (show_bar_labels) painter.BuildBarId(i, bars[i]);
+            }
+        }
+
+        /// <summary>
+        /// A bar of a copy of the model matches by its end points.
+        /// </summary>
+        internal static bool SameBar(Bar a, Bar b)
+        {
+            double t = Geometry.Tolerance;
+            return (a.StartNode.Coord.DistanceTo(b.StartNode.Coord) < t && a.EndNode.Coord.DistanceTo(b.EndNode.Coord) < t)
+                || (a.StartNode.Coord.DistanceTo(b.EndNode.Coord) < t && a.EndNode.Coord.DistanceTo(b.StartNode.Coord) < t);
         }
 
         public override Guid ComponentGuid => new Guid("EDE8D082-0501-4C4F-985C-0B34C77D5C5E");

@@ -1,12 +1,11 @@
 using System;
-using LibraLib.Attributes.Selection;
 using Rhino.Geometry;
 using GeometryLib;
 using Grasshopper.Kernel;
 using LibraLib;
 using Rhino.Display;
-using LibraGH.Attributes.Selection;
-using LibraGraphics;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace LibraGH.Integration
 {
@@ -43,6 +42,34 @@ namespace LibraGH.Integration
             pManager.AddNumberParameter("Force magnitude", "Magnitude", "The force magnitude as an absolute value", GH_ParamAccess.list);
             // The anchor node output (index 2) is hidden from preview by default.
             pManager.HideParameter(2);
+        }
+
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            if (!DA.TryGetItem(0, out Model model)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The model input is not valid."); return; }
+
+            // The IDs are positions in Temp, as the painter labels the interim forces; no
+            // identifier selects every interim force.
+            var forces = model.Temp.Select(k => model.GetForce(k)).ToList();
+            object id = null;
+            var ids = DA.GetData(1, ref id)
+                ? new List<int> { Selection.Index(id, forces.Count, o => o is Force f ? forces.FindIndex(x => x.AnchorPoint.DistanceTo(f.AnchorPoint) < Geometry.Tolerance && (x.Magnitude * x.Direction - f.Magnitude * f.Direction).Length < Geometry.Tolerance) : -1) }
+                : Enumerable.Range(0, forces.Count).ToList();
+            if (ids.Contains(-1)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The force identifier is not valid or out of range."); return; }
+
+            var selected = ids.Select(i => forces[i]).ToList();
+            DA.SetDataList(0, selected);
+            DA.SetDataList(1, selected.Select(f => f.Name));
+            DA.SetDataList(2, selected.Select(f => f.Node));
+            DA.SetDataList(3, selected.Select(f => f.Direction));
+            DA.SetDataList(4, selected.Select(f => f.Magnitude));
+
+            painter.Init();
+            foreach (int i in ids)
+            {
+                painter.BuildForce(forces[i], true);
+                if (show_force_labels) painter.BuildForceId(i, forces[i]);
+            }
         }
 
         public override Guid ComponentGuid => new Guid("87a1889c-6b50-402e-afdd-34a1d252994d");

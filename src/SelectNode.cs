@@ -2,6 +2,9 @@ using System;
 using Rhino.Geometry;
 using Grasshopper.Kernel;
 using LibraLib;
+using System.Collections.Generic;
+using System.Linq;
+using GeometryLib;
 
 namespace LibraGH.Integration
 {
@@ -35,6 +38,28 @@ namespace LibraGH.Integration
             pManager.AddPointParameter("Point", "Point", "The position of the node", GH_ParamAccess.list);
             // The point output (index 2) is hidden from preview by default.
             pManager.HideParameter(2);
+        }
+
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            if (!DA.TryGetItem(0, out Model model)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The model input is not valid."); return; }
+
+            // No identifier selects every node.
+            var nodes = model.Nodes.ToList();
+            object id = null;
+            var ids = DA.GetData(1, ref id)
+                ? new List<int> { Selection.Index(id, nodes.Count, o => o is Node n ? nodes.FindIndex(x => x.Coord.DistanceTo(n.Coord) < Geometry.Tolerance) : -1) }
+                : Enumerable.Range(0, nodes.Count).ToList();
+            if (ids.Contains(-1)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The node identifier is not valid or out of range."); return; }
+
+            var selected = ids.Select(i => nodes[i]).ToList();
+            DA.SetDataList(0, selected);
+            DA.SetDataList(1, selected.Select(n => n.Name));
+            DA.SetDataList(2, selected.Select(n => n.Coord));
+
+            painter.Init();
+            if (show_node_labels)
+                foreach (var node in selected) painter.BuildSelectedNode(node, true);
         }
 
         public override Guid ComponentGuid => new Guid("390B5836-7B95-43FA-A863-D7D27FBCC7AE");
