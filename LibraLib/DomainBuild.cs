@@ -45,7 +45,7 @@ public static class DomainBuild
         Domain conv = empty, stat;
         if (set.Count == 2 && set.IsCollinear())
         {
-            conv = Segments(lines[0]);
+            conv = empty;
             stat = empty;
         }
         else

@@ -85,7 +85,7 @@ public class ForceSelection
                 }
                 return sets;
             case ForceSelectionRule.ClosestToPoint:
-                return sets.OrderByDescending(s => point.DistanceTo(new Point3d(s.Forces.Average(f => f.Anchor.X), s.Forces.Average(f => f.Anchor.Y), s.Forces.Average(f => f.Anchor.Z)))).ToList();
+                return sets.OrderBy(s => point.DistanceTo(new Point3d(s.Forces.Average(f => f.Anchor.X), s.Forces.Average(f => f.Anchor.Y), s.Forces.Average(f => f.Anchor.Z)))).ToList();
             default:
                 return sets;
         }
