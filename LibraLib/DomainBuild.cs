@@ -45,7 +45,7 @@ public static class DomainBuild
         Domain conv = empty, stat;
         if (set.Count == 2 && set.IsCollinear())
         {
-            conv = empty;
+            conv = Segments(lines[0]);
             stat = empty;
         }
         else

@@ -110,13 +110,10 @@ public class ForceSelection
         return sets.Count == 0 ? null : Downgrade(model, sets[0], nodeP, constraint, rate);
     }
 
-    /// <summary>As GetFinalForceSets with force_set priority, over the candidates as listed.</summary>
+    /// <summary>As GetFinalForceSets with force_set priority (for the force_set rule: the candidates as listed).</summary>
     public Tuple<ForceSet, EntropyRate> GetFinalForceSet_Explicit(Model model, NodePlacement nodeP, TransformationConstraint constraint, EntropyRate rate)
     {
-        var rule = forceSelectionRule;
-        forceSelectionRule = ForceSelectionRule.force_set;
         var sets = Candidates(model);
-        forceSelectionRule = rule;
         return sets.Count == 0 ? null : Downgrade(model, sets[0], nodeP, constraint, rate);
     }
 

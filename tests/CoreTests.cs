@@ -307,6 +307,13 @@ public class CoreTests
         DomainBuild.EntropyRateDomain(outside, EntropyRate.Convergent, m.DesignDomain);
         Assert.True(outside.EntropyRateDomain[0].IsEmpty);
         Near(P(1.5, 10.5), outside.EntropyRateDomain[0].PointsOut.Single());
+
+        // Collinear forces converge anywhere on their common line.
+        var m2 = Build(5, 0, 0, 1, 5, 10, 0, -2);
+        var col = Set(m2, 0, 1);
+        DomainBuild.EntropyRateDomain(col, EntropyRate.Convergent, m2.DesignDomain);
+        Assert.Equal(10, col.EntropyRateDomain[0].SegmentsIn.Sum(x => x.GetLength()), 6);
+        Assert.True(col.EntropyRateDomain[1].IsEmpty);
     }
 
     [Fact]
