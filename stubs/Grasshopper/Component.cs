@@ -197,7 +197,6 @@ public abstract class GH_Component : GH_ActiveObject, IGH_Component
 
         public IGH_Param this[int index] => side[index];
         public IGH_Param Param(int index) => side[index];
-        public int ParamCount => side.Count;
         public void HideParameter(int index) => side[index].Hidden = true;
 
         private int Add<G>(GH_PersistentParam<G> param, string name, string nickname, string description, GH_ParamAccess access, object defaultValue = null) where G : class, IGH_Goo
@@ -246,13 +245,6 @@ public class GH_ComponentParamServer
     {
         Link(param);
         Input.Add(param);
-        return true;
-    }
-
-    public bool RegisterOutputParam(IGH_Param param)
-    {
-        Link(param);
-        Output.Add(param);
         return true;
     }
 

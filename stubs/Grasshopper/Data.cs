@@ -43,8 +43,6 @@ namespace Grasshopper
 
         public int BranchCount => paths.Count;
         public int DataCount => branches.Sum(b => b.Count);
-        public IList<GH_Path> Paths => paths.AsReadOnly();
-        public IList<List<T>> Branches => branches.AsReadOnly();
         public GH_Path Path(int index) => paths[index];
         public List<T> Branch(int index) => branches[index];
         public List<T> Branch(GH_Path path) => paths.IndexOf(path) is int i && i >= 0 ? branches[i] : null;

@@ -55,7 +55,6 @@ public class GH_LooseChunk : GH_IWriter, GH_IReader
     public string Name { get; }
     public int Index { get; }
     public int ItemCount => items.Count;
-    public int ChunkCount => chunks.Count;
 
     public void SetBoolean(string name, bool value) => items[name] = value;
     public void SetInt32(string name, int value) => items[name] = value;

@@ -35,7 +35,6 @@ namespace Grasshopper.Kernel.Types
 
         public virtual T Value { get => m_value; set => m_value = value; }
         public abstract bool IsValid { get; }
-        public virtual string IsValidWhyNot => IsValid ? string.Empty : "Invalid " + TypeName;
         public abstract string TypeName { get; }
         public abstract string TypeDescription { get; }
         public abstract IGH_Goo Duplicate();

@@ -12,7 +12,6 @@ public abstract class GeometryBase
 {
     public abstract BoundingBox GetBoundingBox(bool accurate);
     public abstract bool Transform(Transform xform);
-    public bool Translate(Vector3d translationVector) => Transform(Rhino.Geometry.Transform.Translation(translationVector));
     public virtual GeometryBase Duplicate() => (GeometryBase)MemberwiseClone();
 }
 
@@ -44,17 +43,6 @@ public abstract class Curve : GeometryBase
         var line = new Line(PointAtStart, PointAtEnd);
         if (line.Length <= tolerance) return false;
         return ToPolyline(tolerance, 0, 0, 0).ToPolylineOnly().All(p => line.DistanceTo(p, true) <= tolerance);
-    }
-
-    /// <summary>Succeeds when the curve is made of straight pieces only.</summary>
-    public bool TryGetPolyline(out Polyline polyline)
-    {
-        polyline = null;
-        var pieces = Pieces();
-        if (pieces.Any(p => !(p.piece is LineCurve))) return false;
-        polyline = new Polyline(pieces.Select(p => ((LineCurve)p.piece).Line.From));
-        polyline.Add(((LineCurve)pieces[pieces.Count - 1].piece).Line.To);
-        return true;
     }
 
     public override BoundingBox GetBoundingBox(bool accurate)
@@ -89,29 +77,6 @@ public abstract class Curve : GeometryBase
             for (int i = 1; i <= n; i++) pts.Add(piece.PointAt(d.ParameterAt((double)i / n)));
         }
         return new PolylineCurve(pts);
-    }
-
-    /// <summary>Parameters of count + 1 points (count on a closed curve) at equal lengths along the curve.</summary>
-    public double[] DivideByCount(int segmentCount, bool includeEnds)
-    {
-        if (segmentCount < 1) return null;
-        double total = GetLength();
-        int first = includeEnds ? 0 : 1, last = includeEnds && !IsClosed ? segmentCount : segmentCount - 1;
-        var result = new List<double>();
-        for (int k = first; k <= last; k++) result.Add(ParameterAtLength(total * k / segmentCount));
-        return result.ToArray();
-    }
-
-    private double ParameterAtLength(double length)
-    {
-        var pieces = Pieces();
-        foreach (var (span, piece) in pieces)
-        {
-            double len = piece.GetLength();
-            if (length <= len) return span.ParameterAt(len > 0 ? length / len : 0);
-            length -= len;
-        }
-        return Domain.T1;
     }
 
     // Evaluates a curve made of several pieces: t is mapped linearly onto the piece whose span holds it.
@@ -152,7 +117,6 @@ public class ArcCurve : Curve
     public ArcCurve(Circle circle) : this(new Arc(circle, 2 * Math.PI)) { }
 
     public double Radius => Arc.Radius;
-    public bool IsCompleteCircle => Arc.IsCircle;
 
     /// <summary>The arc's angle domain in radians.</summary>
     public override Interval Domain => Arc.AngleDomain;
@@ -220,56 +184,4 @@ public class NurbsCurve : Curve
     public override bool Transform(Transform xform) { for (int i = 0; i < points.Count; i++) points[i] = xform * points[i]; return true; }
     public override GeometryBase Duplicate() => new NurbsCurve(points.Duplicate());
     internal override List<(Interval span, Curve piece)> Pieces() => PolylineCurve.LinePieces(points);
-}
-
-/// <summary>Curves joined end to end; each segment keeps the length of its own domain.</summary>
-[Serializable]
-public class PolyCurve : Curve
-{
-    private readonly List<Curve> segments = new List<Curve>();
-
-    public PolyCurve() { }
-
-    public int SegmentCount => segments.Count;
-    public Curve SegmentCurve(int index) => segments[index];
-
-    public bool Append(Curve curve)
-    {
-        if (curve == null) return false;
-        segments.Add(curve.DuplicateCurve());
-        return true;
-    }
-
-    public override Interval Domain => new Interval(0, segments.Sum(c => c.Domain.Length));
-    public override Point3d PointAt(double t) => PointAtPieces(Pieces(), t);
-
-    public override bool Reverse()
-    {
-        segments.Reverse();
-        segments.ForEach(c => c.Reverse());
-        return true;
-    }
-
-    public override bool Transform(Transform xform) => segments.All(c => c.Transform(xform));
-
-    public override GeometryBase Duplicate()
-    {
-        var copy = new PolyCurve();
-        segments.ForEach(c => copy.Append(c));
-        return copy;
-    }
-
-    internal override List<(Interval span, Curve piece)> Pieces()
-    {
-        var result = new List<(Interval, Curve)>();
-        double start = 0;
-        foreach (Curve c in segments)
-        {
-            Interval d = c.Domain;
-            foreach (var (span, piece) in c.Pieces())
-                result.Add((new Interval(start + span.T0 - d.T0, start + span.T1 - d.T0), piece));
-            start += d.Length;
-        }
-        return result;
-    }
 }

@@ -66,9 +66,6 @@ public class Hatch : GeometryBase
         return new[] { new Hatch { boundary = curve.DuplicateCurve(), PatternIndex = hatchPatternIndex, PatternRotation = rotationRadians, PatternScale = scale } };
     }
 
-    /// <summary>The outer boundary (outer = true); this stand-in holds no inner loops.</summary>
-    public Curve[] Get3dCurves(bool outer) => outer ? new[] { boundary.DuplicateCurve() } : new Curve[0];
-
     public override BoundingBox GetBoundingBox(bool accurate) => boundary.GetBoundingBox(accurate);
     public override bool Transform(Transform xform) => boundary.Transform(xform);
 
@@ -90,7 +87,6 @@ public class Matrix
 
     public int RowCount => values.GetLength(0);
     public int ColumnCount => values.GetLength(1);
-    public bool IsSquare => RowCount == ColumnCount;
 
     public double this[int row, int column]
     {

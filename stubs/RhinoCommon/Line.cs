@@ -15,7 +15,6 @@ public struct Line
     public Line(Point3d start, Vector3d span) : this(start, start + span) { }
 
     public Vector3d Direction => To - From;
-    public Vector3d UnitTangent { get { Vector3d v = Direction; v.Unitize(); return v; } }
     public double Length => From.DistanceTo(To);
     public bool IsValid => From.IsValid && To.IsValid && From != To;
     public BoundingBox BoundingBox => new BoundingBox(new[] { From, To });
@@ -61,7 +60,6 @@ public struct Circle
 
     public Point3d Center => Plane.Origin;
     public Vector3d Normal => Plane.ZAxis;
-    public double Circumference => 2 * Math.PI * Math.Abs(Radius);
     public bool IsValid => Plane.IsValid && Radius > 0;
     public BoundingBox BoundingBox => new Arc(this, 2 * Math.PI).BoundingBox();
 
@@ -219,7 +217,6 @@ public class Polyline : List<Point3d>
     public BoundingBox BoundingBox => new BoundingBox(this);
 
     public Line SegmentAt(int index) => new Line(this[index], this[index + 1]);
-    public Line[] GetSegments() => Enumerable.Range(0, SegmentCount).Select(SegmentAt).ToArray();
 
     /// <summary>t runs from 0 at the first point to Count - 1 at the last.</summary>
     public Point3d PointAt(double t)

@@ -56,12 +56,6 @@ public struct Plane
     /// <summary>Signed distance, positive on the side the normal points to.</summary>
     public double DistanceTo(Point3d point) => (point - Origin) * ZAxis;
 
-    /// <summary>{a, b, c, d} with a·x + b·y + c·z + d = 0 and (a, b, c) the unit normal.</summary>
-    public double[] GetPlaneEquation()
-    {
-        return new double[] { ZAxis.X, ZAxis.Y, ZAxis.Z, -(ZAxis * (Origin - Point3d.Origin)) };
-    }
-
     public bool Transform(Transform xform)
     {
         Point3d o = xform * Origin;
@@ -81,29 +75,12 @@ public struct Transform
 
     private double this[int r, int c] => m == null ? (r == c ? 1 : 0) : m[r, c];
 
-    public static Transform Identity => new Transform { m = new double[,] { { 1, 0, 0, 0 }, { 0, 1, 0, 0 }, { 0, 0, 1, 0 }, { 0, 0, 0, 1 } } };
-
     private static Transform Linear(Vector3d c0, Vector3d c1, Vector3d c2, Vector3d shift)
     {
         return new Transform
         {
             m = new double[,] { { c0.X, c1.X, c2.X, shift.X }, { c0.Y, c1.Y, c2.Y, shift.Y }, { c0.Z, c1.Z, c2.Z, shift.Z }, { 0, 0, 0, 1 } }
         };
-    }
-
-    public static Transform Translation(Vector3d motion) => Linear(Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis, motion);
-
-    public static Transform Rotation(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter)
-    {
-        Vector3d x = Vector3d.XAxis, y = Vector3d.YAxis, z = Vector3d.ZAxis;
-        x.Rotate(angleRadians, rotationAxis); y.Rotate(angleRadians, rotationAxis); z.Rotate(angleRadians, rotationAxis);
-        return About(x, y, z, rotationCenter);
-    }
-
-    public static Transform Mirror(Plane mirrorPlane)
-    {
-        Vector3d n = mirrorPlane.ZAxis;
-        return About(Vector3d.XAxis - 2 * n.X * n, Vector3d.YAxis - 2 * n.Y * n, Vector3d.ZAxis - 2 * n.Z * n, mirrorPlane.Origin);
     }
 
     public static Transform PlanarProjection(Plane plane)
@@ -151,7 +128,6 @@ public struct Interval
 
     public double ParameterAt(double normalizedParameter) => T0 + normalizedParameter * (T1 - T0);
     public double NormalizedParameterAt(double intervalParameter) => T1 == T0 ? 0 : (intervalParameter - T0) / (T1 - T0);
-    public bool IncludesParameter(double t) => t >= Min && t <= Max;
 
     public override string ToString() => FormattableString.Invariant($"{T0},{T1}");
 }

@@ -20,7 +20,6 @@ public struct Point3d : IEquatable<Point3d>
     public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
 
     public double DistanceTo(Point3d other) => (this - other).Length;
-    public double DistanceToSquared(Point3d other) => (this - other).SquareLength;
 
     public bool EpsilonEquals(Point3d other, double epsilon)
     {
@@ -95,18 +94,6 @@ public struct Vector3d : IEquatable<Vector3d>
         return true;
     }
 
-    /// <summary>1 when parallel, -1 when anti-parallel, 0 otherwise (angle tolerance in radians).</summary>
-    public int IsParallelTo(Vector3d other, double angleTolerance = RhinoMath.DefaultAngleTolerance)
-    {
-        double la = Length, lb = other.Length;
-        if (la <= 0 || lb <= 0) return 0;
-        double cos = (this * other) / (la * lb);
-        double limit = Math.Cos(angleTolerance);
-        if (cos >= limit) return 1;
-        if (cos <= -limit) return -1;
-        return 0;
-    }
-
     public bool EpsilonEquals(Vector3d other, double epsilon)
     {
         return RhinoMath.EpsilonEquals(X, other.X, epsilon) && RhinoMath.EpsilonEquals(Y, other.Y, epsilon) && RhinoMath.EpsilonEquals(Z, other.Z, epsilon);
@@ -118,9 +105,6 @@ public struct Vector3d : IEquatable<Vector3d>
     {
         return new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
     }
-
-    /// <summary>The dot product.</summary>
-    public static double Multiply(Vector3d a, Vector3d b) => a * b;
 
     /// <summary>The angle between the vectors in [0, pi]; RhinoMath.UnsetValue for a zero vector.</summary>
     public static double VectorAngle(Vector3d a, Vector3d b)

@@ -20,7 +20,6 @@ namespace Rhino
         public const double DefaultAngleTolerance = Math.PI / 180.0;
 
         public static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
-        public static double ToDegrees(double radians) => radians * 180.0 / Math.PI;
         public static bool EpsilonEquals(double x, double y, double epsilon) => Math.Abs(x - y) <= epsilon || x == y;
         /// <summary>False for NaN, infinity and the unset value.</summary>
         public static bool IsValidDouble(double x) => !double.IsNaN(x) && !double.IsInfinity(x) && Math.Abs(x) < 1.23432101234321e+308;
@@ -114,12 +113,6 @@ namespace Rhino.DocObjects.Tables
     public class RhinoViewport
     {
         public Vector3d CameraDirection { get; private set; } = new Vector3d(0, 0, -1);
-        public bool SetCameraDirection(Vector3d cameraDirection, bool updateTargetLocation)
-        {
-            if (cameraDirection.IsZero) return false;
-            CameraDirection = cameraDirection;
-            return true;
-        }
     }
 
     /// <summary>The document's objects; each Add… stores a copy of the geometry and returns a new id.</summary>
@@ -145,7 +138,6 @@ namespace Rhino.DocObjects.Tables
         public Guid AddCurve(Curve curve, ObjectAttributes attributes = null) => Add(curve, attributes);
         public Guid AddTextDot(TextDot dot, ObjectAttributes attributes = null) => Add(dot, attributes);
         public Guid AddHatch(Hatch hatch, ObjectAttributes attributes = null) => Add(hatch, attributes);
-        public Guid AddText(Text3d text, ObjectAttributes attributes = null) => Add(text, attributes);
 
         public IEnumerator<RhinoObject> GetEnumerator() => objects.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
