@@ -1,7 +1,6 @@
 using System;
 using Grasshopper.Kernel;
 using LibraLib;
-using System.Collections.Generic;
 using System.Linq;
 using GeometryLib;
 
@@ -46,11 +45,8 @@ namespace LibraGH.Integration
 
             // No identifier selects every bar.
             var bars = model.Bars.ToList();
-            object id = null;
-            var ids = DA.GetData(1, ref id)
-                ? new List<int> { Selection.Index(id, bars.Count, o => o is Bar b ? bars.FindIndex(x => SameBar(x, b)) : -1) }
-                : Enumerable.Range(0, bars.Count).ToList();
-            if (ids.Contains(-1)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The bar identifier is not valid or out of range."); return; }
+            var ids = Selection.Indices(DA, bars.Count, o => o is Bar b ? bars.FindIndex(x => SameBar(x, b)) : -1);
+            if (ids == null) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The bar identifier is not valid or out of range."); return; }
 
             var selected = ids.Select(i => bars[i]).ToList();
             DA.SetDataList(0, selected);

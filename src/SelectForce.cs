@@ -4,7 +4,6 @@ using GeometryLib;
 using Grasshopper.Kernel;
 using LibraLib;
 using Rhino.Display;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace LibraGH.Integration
@@ -51,11 +50,8 @@ namespace LibraGH.Integration
             // The IDs are positions in Temp, as the painter labels the interim forces; no
             // identifier selects every interim force.
             var forces = model.Temp.Select(k => model.GetForce(k)).ToList();
-            object id = null;
-            var ids = DA.GetData(1, ref id)
-                ? new List<int> { Selection.Index(id, forces.Count, o => o is Force f ? forces.FindIndex(x => x.AnchorPoint.DistanceTo(f.AnchorPoint) < Geometry.Tolerance && (x.Magnitude * x.Direction - f.Magnitude * f.Direction).Length < Geometry.Tolerance) : -1) }
-                : Enumerable.Range(0, forces.Count).ToList();
-            if (ids.Contains(-1)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The force identifier is not valid or out of range."); return; }
+            var ids = Selection.Indices(DA, forces.Count, o => o is Force f ? forces.FindIndex(x => x.AnchorPoint.DistanceTo(f.AnchorPoint) < Geometry.Tolerance && (x.Magnitude * x.Direction - f.Magnitude * f.Direction).Length < Geometry.Tolerance) : -1);
+            if (ids == null) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The force identifier is not valid or out of range."); return; }
 
             var selected = ids.Select(i => forces[i]).ToList();
             DA.SetDataList(0, selected);

@@ -2,7 +2,6 @@ using System;
 using Rhino.Geometry;
 using Grasshopper.Kernel;
 using LibraLib;
-using System.Collections.Generic;
 using System.Linq;
 using GeometryLib;
 
@@ -46,11 +45,8 @@ namespace LibraGH.Integration
 
             // No identifier selects every node.
             var nodes = model.Nodes.ToList();
-            object id = null;
-            var ids = DA.GetData(1, ref id)
-                ? new List<int> { Selection.Index(id, nodes.Count, o => o is Node n ? nodes.FindIndex(x => x.Coord.DistanceTo(n.Coord) < Geometry.Tolerance) : -1) }
-                : Enumerable.Range(0, nodes.Count).ToList();
-            if (ids.Contains(-1)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The node identifier is not valid or out of range."); return; }
+            var ids = Selection.Indices(DA, nodes.Count, o => o is Node n ? nodes.FindIndex(x => x.Coord.DistanceTo(n.Coord) < Geometry.Tolerance) : -1);
+            if (ids == null) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The node identifier is not valid or out of range."); return; }
 
             var selected = ids.Select(i => nodes[i]).ToList();
             DA.SetDataList(0, selected);

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Grasshopper.Kernel;
 using System.Globalization;
 
 namespace LibraGH.Integration
@@ -23,6 +26,18 @@ namespace LibraGH.Integration
             else if (id is double t) i = t >= 0 && t <= 1 ? (int)Math.Round(t * (count - 1), MidpointRounding.AwayFromZero) : t == Math.Floor(t) && Math.Abs(t) < int.MaxValue ? (int)t : -1;
             else i = find(id);
             return i >= 0 && i < count ? i : -1;
+        }
+
+        /// <summary>
+        /// The indices that the identifier input (1) names: all of them when it has none, null
+        /// when it names none.
+        /// </summary>
+        internal static List<int> Indices(IGH_DataAccess DA, int count, Func<object, int> find)
+        {
+            object id = null;
+            if (!DA.GetData(1, ref id)) return Enumerable.Range(0, count).ToList();
+            int i = Index(id, count, find);
+            return i < 0 ? null : new List<int> { i };
         }
     }
 }
