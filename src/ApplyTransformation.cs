@@ -85,9 +85,9 @@ namespace LibraGH.Integration
             LibraLib.TransformationPriority tp = prioritize_entropy_rate ? LibraLib.TransformationPriority.entropy_rate : LibraLib.TransformationPriority.force_set;
             if (DA.TryGetItem(0, out int? iter))
             {
-                // Values of -1 and above are accepted; anything below -1 is rejected with an error
+                // Values of 0 and above are accepted; anything below 0 is rejected with an error
                 // and stops the solve.
-                if (iter >= -1)
+                if (iter >= 0)
                 {
                     iter_num = iter;
                 }
@@ -103,7 +103,7 @@ namespace LibraGH.Integration
                 // If parsing fails, iterGet is 0, which passes the check below and gives zero
                 // iterations.
                 int.TryParse(iterstr, out iterGet);
-                if (iterGet >= -1)
+                if (iterGet >= 0)
                 {
                     iter_num = iterGet;
                 }
@@ -131,6 +131,11 @@ namespace LibraGH.Integration
                             {
                                 policy_goo.Add(new LibraLib.Policy((LibraLib.Policy)policy));
                             }
+                        }
+                        if (policy_goo.Count == 0)
+                        {
+                            AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The policy input is not valid.");
+                            return;
                         }
                         List<LibraLib.Policy> actual_policy_list = new List<LibraLib.Policy>();
                         // All iterations work on this copy, so the upstream model is never
@@ -287,9 +292,8 @@ namespace LibraGH.Integration
 
         public override void AppendAdditionalMenuItems(ToolStripDropDown menu)
         {
-            // This calls the base AppendAdditionalComponentMenuItems rather than this override,
-            // which avoids recursion.
-            base.AppendAdditionalComponentMenuItems(menu);
+            // The base call adds the standard component entries first.
+            base.AppendAdditionalMenuItems(menu);
 
             Menu_AppendSeparator(menu);
             var force_set = Menu_AppendItem(menu, "Prioritize ForceSet", new EventHandler(PrioritizeForcesetHandler), true, prioritize_forceset);

@@ -57,14 +57,14 @@ namespace LibraGH.Integration
         {
         }
         /// <summary>
-        /// On the Wires channel the standard palette is swapped to a teal fill around the base
-        /// render and then restored. Because the skin is global, skipping the restore would
-        /// recolour every other component.
+        /// On the Objects channel, where the body is drawn, the standard palette is swapped to a
+        /// teal fill around the base render and then restored. Because the skin is global,
+        /// skipping the restore would recolour every other component.
         /// </summary>
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
             //Identify current canvas drawing channel
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 // Store a variable that indicates default render colors.
                 var palette = GH_Skin.palette_normal_standard;

@@ -138,7 +138,7 @@ namespace LibraGH.Integration
                 minClr = Geometry.Tolerance;
             }
 
-            var doc = Instances.ActiveCanvas.Document;
+            var doc = OnPingDocument();
             // Input parameters cannot change during a solve, so the reshaping of the third input
             // is deferred to CallBack, which runs before the next solution.
             doc.ScheduleSolution(0, CallBack);

@@ -76,6 +76,8 @@ namespace LibraGH.Integration
             pManager[2].WireDisplay = GH_ParamWireDisplay.faint;
             pManager[3].WireDisplay = GH_ParamWireDisplay.faint;
             pManager[4].WireDisplay = GH_ParamWireDisplay.faint;
+            pManager[1].Optional = true;
+            pManager[2].Optional = true;
             pManager[4].Optional = true;
         }
 
@@ -167,9 +169,9 @@ namespace LibraGH.Integration
                     else if (value is double)
                     {
                         // A number is truncated toward zero before the range check, so 2.7 is
-                        // treated as rule 2; the valid range is 0 to the number of
-                        // NodePlacementRule names minus one.
-                        if ((int)(double)value >= 0 && (int)(double)value <= Enum.GetNames(typeof(NodePlacementRule)).Length - 1)
+                        // treated as rule 2; the valid range leaves Undefined out, so it is 0 to
+                        // the number of NodePlacementRule names minus two.
+                        if ((int)(double)value >= 0 && (int)(double)value < Enum.GetNames(typeof(NodePlacementRule)).Length - 1)
                         {
                             // One invalid item ends the whole solve with no output, not only that
                             // item.
@@ -185,11 +187,11 @@ namespace LibraGH.Integration
                     {
                         int result = 0;
                         int? gNPRule = null;
-                        // A string that does not parse leaves result at 0, so any non-numeric text
-                        // selects rule 0 rather than raising the error.
-                        int.TryParse((string)value, out result);
-                        gNPRule = result;
-                        if (gNPRule >= 0 && gNPRule <= Enum.GetNames(typeof(NodePlacementRule)).Length - 1)
+                        // A string that does not parse leaves gNPRule null, so non-numeric text
+                        // raises the error.
+                        if (int.TryParse((string)value, out result))
+                            gNPRule = result;
+                        if (gNPRule >= 0 && gNPRule < Enum.GetNames(typeof(NodePlacementRule)).Length - 1)
                         {
                             nodePlacements.Add(new NodePlacement(TransformationHelper.RemapNodePlacementRule(gNPRule)));
                         }

@@ -107,12 +107,12 @@ namespace LibraGH.Integration
             else
             {
                 // When the input cannot be read as an integer it is tried as text; unparsable text
-                // becomes 0.
+                // leaves result null, which fails the range check.
                 if (GH_Converter.TryGetItem<string>(DA, 0, out string data))
                 {
                     int? result = null;
-                    int.TryParse(data, out int d);
-                    result = d;
+                    if (int.TryParse(data, out int d))
+                        result = d;
                     if (result >= 0 && result < Enum.GetNames(typeof(ForceIndeterminaciesRule)).Length - 1)  
                     {
                         forceIrule = TransformationHelper.RemapForceIndeterminaciesRule(result);
@@ -123,11 +123,16 @@ namespace LibraGH.Integration
                         return;
                     }
                 }
+                else
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"The force indeterminacies rule is not valid.");
+                    return;
+                }
             }
 
             // The input layout is changed in a scheduled callback instead of inside SolveInstance,
             // since the parameter list is not altered while a solution is running.
-            GH_Document doc = Grasshopper.Instances.ActiveCanvas.Document;
+            GH_Document doc = OnPingDocument();
             doc.ScheduleSolution(0, new GH_Document.GH_ScheduleDelegate(CallBack));
 
             // Output is produced only when the inputs already match the rule; on the first solve

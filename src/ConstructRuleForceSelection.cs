@@ -180,6 +180,11 @@ namespace LibraGH.Integration
           }
         }
       }
+      else
+      {
+        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The force selection rule is not valid.");
+        return;
+      }
 
       // user input 1 => typeOfForceSet
       int typeOfForceSet = 0;
@@ -249,8 +254,8 @@ namespace LibraGH.Integration
         return;
       }
 
-      // check add. input for binomials: bool 
-      List<bool> flipOrder = new List<bool>();
+      // check add. input for binomials: bool; an empty Flip input keeps its default, false
+      List<bool> flipOrder = new List<bool> { false };
       if (DA.TryGetList(3, out List<bool> inputFlipOrder))
       {
         flipOrder = inputFlipOrder;
@@ -261,8 +266,6 @@ namespace LibraGH.Integration
       // rule.
       if (flipOrder.Count != forceSIdx.Count)
       {
-        // If either list is empty the counts stay unequal. The later flipOrder[i] access then runs
-        // past the end for every rule.
         if (flipOrder.Count == 1 && forceSIdx.Count > 1)
         {
           flipOrder = Enumerable.Repeat(flipOrder[0], forceSIdx.Count).ToList();
@@ -279,7 +282,7 @@ namespace LibraGH.Integration
       }
 
       // callback
-      GH_Document doc = Instances.ActiveCanvas.Document;
+      GH_Document doc = OnPingDocument();
       // Adding or removing inputs is not allowed while a solution is running. The change is
       // therefore deferred to CallBack, which runs after this solution ends.
       doc.ScheduleSolution(0, CallBack);

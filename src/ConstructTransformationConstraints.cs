@@ -106,7 +106,7 @@ namespace LibraGH.Integration
             }
             
             // callback
-            GH_Document doc = Instances.ActiveCanvas.Document;
+            GH_Document doc = OnPingDocument();
             // Input changes are deferred until after this solve. CallBack then reshapes the inputs
             // and triggers a new solve.
             doc.ScheduleSolution(0, CallBack);

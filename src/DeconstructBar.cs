@@ -81,9 +81,8 @@ namespace LibraGH.Integration
         public override Guid ComponentGuid => new Guid("A92B70B3-090A-49F3-A586-3A6E806ADC58"); 
         public override void AppendAdditionalMenuItems(System.Windows.Forms.ToolStripDropDown menu)
         {
-            // This calls the base component menu items rather than the overridden method, so the
-            // two do not recurse into each other.
-            base.AppendAdditionalComponentMenuItems(menu);
+            // The base call adds the standard component entries first.
+            base.AppendAdditionalMenuItems(menu);
             Menu_AppendSeparator(menu);
             
             Menu_AppendItem(menu, "Show Node Labels", new EventHandler(this.ShowNodeLabelsHandler), true, this.show_node_labels);

@@ -41,8 +41,7 @@ public class DeconstructModel : BaseComponent
 
         GH_ObjectWrapper goo = new GH_ObjectWrapper();
 
-        // Only a missing input reaches the error branch; an input that is neither a Model nor a
-        // ModelGoo leaves copy null.
+        // A missing input, or one that is neither a Model nor a ModelGoo, is reported as an error.
         if (DA.GetData(0, ref goo))
         {
             var x = goo.ScriptVariable();
@@ -55,6 +54,11 @@ public class DeconstructModel : BaseComponent
             else if (x is ModelGoo modelGoo)
             {
                 copy = new Model(modelGoo);
+            }
+            else
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The model input is not valid.");
+                return;
             }
         }
         else

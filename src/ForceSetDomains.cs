@@ -271,25 +271,27 @@ namespace LibraGH.Integration
 
         private void CommitChanges1(object sender, EventArgs e)
         {
-            // Convert throws on non-numeric text. A value with a fraction passes this check but is
-            // then rounded by ToInt32, so "3.4" stays 3 and still triggers a recompute.
-            if (RhinoMath.EpsilonEquals(Convert.ToDouble(segThicknessString), segThickness, double.Epsilon)) return;
-            segThickness = Convert.ToInt32(segThicknessString);
+            // Text is read with the invariant culture, as the box shows it; a commit without an
+            // edit or with text that is no number changes nothing. A value with a fraction passes
+            // this check but is then rounded by ToInt32, so "3.4" stays 3 and still triggers a
+            // recompute.
+            if (!double.TryParse(segThicknessString, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) || RhinoMath.EpsilonEquals(value, segThickness, double.Epsilon)) return;
+            segThickness = Convert.ToInt32(value);
             // Recomputing is needed because the drawing is rebuilt only inside SolveInstance.
             ExpireSolution(true);
         }
 
         private void CommitChanges2(object sender, EventArgs e)
         {
-            if (RhinoMath.EpsilonEquals(Convert.ToDouble(hatchScaleString), hatchScale, double.Epsilon)) return;
-            hatchScale = Convert.ToDouble(hatchScaleString);
+            if (!double.TryParse(hatchScaleString, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) || RhinoMath.EpsilonEquals(value, hatchScale, double.Epsilon)) return;
+            hatchScale = value;
             ExpireSolution(true);
         }
 
         private void CommitChanges3(object sender, EventArgs e)
         {
-            if (RhinoMath.EpsilonEquals(Convert.ToDouble(hatchRotationString), hatchRotation, double.Epsilon)) return;
-            hatchRotation = Convert.ToDouble(hatchRotationString);
+            if (!double.TryParse(hatchRotationString, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) || RhinoMath.EpsilonEquals(value, hatchRotation, double.Epsilon)) return;
+            hatchRotation = value;
             ExpireSolution(true);
         }
         #region Serialiizing input

@@ -49,8 +49,8 @@ public class ModelConstruct : BaseComponent
         }
 
         TransformationConstraint constraint;
-        // The constraint is only checked when one is supplied; any type other than PredefinedBars
-        // stops the solve with an error.
+        // A missing constraint, or any type other than PredefinedBars, stops the solve with an
+        // error.
         if (GH_Converter.TryGetItem(DA, 1, out constraint))
         {
             if (constraint.Type != ConstraintType.PredefinedBars)
@@ -58,6 +58,11 @@ public class ModelConstruct : BaseComponent
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Bar constructability metrics can only be provided for \"{nameof(ConstraintType.PredefinedBars)}\" Transformation Constraints.");
                 return;
             }
+        }
+        else
+        {
+            AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The transformation constraint is not valid.");
+            return;
         }
 
         List<Bar> customBars = new List<Bar>();

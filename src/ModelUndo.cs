@@ -137,7 +137,7 @@ namespace LibraGH.Integration
     /// redraws.
     /// </summary>
     public override void AppendAdditionalMenuItems(ToolStripDropDown menu) {
-      base.AppendAdditionalComponentMenuItems(menu);
+      base.AppendAdditionalMenuItems(menu);
 
       GH_DocumentObject.Menu_AppendSeparator(menu);
       ToolStripMenuItem item1 = GH_DocumentObject.Menu_AppendItem(menu, "Show Node Labels", ShowNodeLabelsHandler, true, show_node_labels);

@@ -189,8 +189,8 @@ namespace LibraGH.Integration
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The scale factor is not valid.");
                 return;
             }
-            // Null means the force count has not been read yet. If both attempts below fail it
-            // stays null, and .Value later throws.
+            // Null means the force count has not been read yet. If both attempts below fail the
+            // solve stops with an error.
             int? numberOfForces = null;
             //Grab the number of forces
             if (GH_Converter.TryGetItem(DA, 3, out int? nofv))   // Try as a value type (in case it is a slider)
@@ -215,6 +215,11 @@ namespace LibraGH.Integration
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The number of forces is not valid.");
                     return;
                 }
+            }
+            else
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The number of forces is not valid.");
+                return;
             }
             int? angle = null;
             //Grab the angle (in degrees), as a slider
@@ -243,6 +248,11 @@ namespace LibraGH.Integration
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The angle input is not valid.");
                     return;
                 }
+            }
+            else
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The angle input is not valid.");
+                return;
             }
 
             // The first force is the plane X axis scaled by magnitude and turned about the plane
@@ -276,7 +286,7 @@ namespace LibraGH.Integration
 
         public override void AppendAdditionalMenuItems(System.Windows.Forms.ToolStripDropDown menu)
         {
-            base.AppendAdditionalComponentMenuItems(menu);
+            base.AppendAdditionalMenuItems(menu);
             Menu_AppendSeparator(menu);
             
             Menu_AppendItem(menu, "Show Node Labels", new EventHandler(this.ShowNodeLabelsHandler), true, this.show_node_labels);

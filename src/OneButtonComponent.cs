@@ -73,10 +73,10 @@ namespace LibraGH.Integration
         }
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
-            // The component is drawn once normally. On the Wires channel it is drawn again with
-            // the teal palette before the button is drawn.
+            // The component is drawn once normally. On the Objects channel, where the body is
+            // drawn, it is drawn again with the teal palette before the button is drawn.
             base.Render(canvas, graphics, channel);
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 var palette = GH_Skin.palette_normal_standard;
                 GH_Skin.palette_normal_standard = new GH_PaletteStyle(

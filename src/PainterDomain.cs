@@ -87,6 +87,8 @@ namespace LibraGH.Integration
         }
         public void Draw(IGH_PreviewArgs args)
         {
+            // Dots are drawn always in front; the depth mode is restored once they are drawn.
+            var depthMode = args.Display.DepthMode;
             // Dots are numbered by list position, so the label shows the index within PtsIn.
             for (int i = 0; i < PtsIn.Count; i++)
             {
@@ -103,6 +105,7 @@ namespace LibraGH.Integration
                 args.Display.DepthMode = DepthMode.AlwaysInFront;
                 args.Display.DrawDot(new TextDot(Convert.ToString(j), pt.Item1), pt.Item2, pt.Item3, pt.Item4);
             }
+            args.Display.DepthMode = depthMode;
 
             for (int i = 0; i < SegsIn.Count; i++)
             {

@@ -113,13 +113,15 @@ namespace LibraGH.Integration
                 args.Display.DrawArrowHead(arrw.Item1, arrw.Item2, arrw.Item3, arrw.Item4, arrw.Item5);
             }
             
+            // Labels are drawn last and always in front, so they stay visible over the lines and
+            // arrows; the depth mode is then restored for the previews drawn afterwards.
+            var depthMode = args.Display.DepthMode;
             foreach (Tuple<TextDot,Color,Color,Color> lbl in Labels)
             {
-                // Labels are drawn last and always in front, so they stay visible over the lines
-                // and arrows.
                 args.Display.DepthMode = DepthMode.AlwaysInFront;
                 args.Display.DrawDot(lbl.Item1, lbl.Item2, lbl.Item3, lbl.Item4);
             }
+            args.Display.DepthMode = depthMode;
         }
 
         public void Bake(RhinoDoc doc, List<Guid> obj_ids)
@@ -200,9 +202,9 @@ namespace LibraGH.Integration
         }
         public void BuildNode(string name, Point3d pt, bool highlight = false)
         {
-            // Highlighting replaces the label fill and leaves the text and border black.
+            // Highlighting swaps the label's fill and text colours and leaves the border black.
             Color color = highlight ? Highlight_Color : Label_FillColor;
-            Labels.Add(new Tuple<TextDot, Color, Color, Color>(new TextDot(name, pt), color, Label_TextColor, Label_BorderColor));
+            Labels.Add(new Tuple<TextDot, Color, Color, Color>(new TextDot(name, pt), color, highlight ? Label_FillColor : Label_TextColor, Label_BorderColor));
         }
         public void BuildModel(LibraLib.Model model, bool show_node_labels = true, bool show_force_labels = false, bool show_bar_labels = false, bool show_magni_labels = false)
         {

@@ -78,10 +78,8 @@ namespace LibraGH.Integration
 
         public override void AppendAdditionalMenuItems(System.Windows.Forms.ToolStripDropDown menu)
         {
-            // This calls the base AppendAdditionalComponentMenuItems, not the override of
-            // AppendAdditionalMenuItems, so the base items are added without recursing into this
-            // method.
-            base.AppendAdditionalComponentMenuItems(menu);
+            // The base call adds the standard component entries first.
+            base.AppendAdditionalMenuItems(menu);
 
             Menu_AppendSeparator(menu);
             var label = Menu_AppendItem(menu, "Show Bar Labels", new EventHandler(ShowBarLabelsHandler), true, show_bar_labels);

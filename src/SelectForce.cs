@@ -72,9 +72,8 @@ namespace LibraGH.Integration
 
         public override void AppendAdditionalMenuItems(System.Windows.Forms.ToolStripDropDown menu)
         {
-            // This calls AppendAdditionalComponentMenuItems on the base rather than this override,
-            // which avoids recursing into this method.
-            base.AppendAdditionalComponentMenuItems(menu);
+            // The base call adds the standard component entries first.
+            base.AppendAdditionalMenuItems(menu);
 
             Menu_AppendSeparator(menu);
             var label = Menu_AppendItem(menu, "Show (Interim) Force Labels", new EventHandler(ShowForceLabelsHandler), true, show_force_labels);

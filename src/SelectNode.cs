@@ -62,9 +62,8 @@ namespace LibraGH.Integration
 
         public override void AppendAdditionalMenuItems(System.Windows.Forms.ToolStripDropDown menu)
         {
-            // This calls the base AppendAdditionalComponentMenuItems, not this override, so there
-            // is no recursion.
-            base.AppendAdditionalComponentMenuItems(menu);
+            // The base call adds the standard component entries first.
+            base.AppendAdditionalMenuItems(menu);
 
             Menu_AppendSeparator(menu);
             var label = Menu_AppendItem(menu, "Show Node Labels", new EventHandler(ShowNodeLabelsHandler), true, show_node_labels);

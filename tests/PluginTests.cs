@@ -6,7 +6,9 @@ using System.Linq;
 using System.Windows.Forms;
 using Grasshopper;
 using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
@@ -42,6 +44,12 @@ public class PluginTests
     }
 
     static Curve Square() => Poly(0, 0, 10, 0, 10, 10, 0, 10);
+
+    /// <summary>A parameter that passes on one empty item, as Grasshopper does for a value it cannot convert.</summary>
+    class EmptyItem : Param_Integer
+    {
+        public override void CollectData() { ClearData(); VolatileData.Add(null, new GH_Path(0)); }
+    }
 
     /// <summary>Wires the sources (null = none) to the inputs in order, then drops the object on the
     /// canvas, so inputs left free get the helpers (sliders, value lists) the component adds.</summary>
@@ -227,6 +235,10 @@ public class PluginTests
         Assert.Equal(2, Data(de, 0).Count);
         Assert.Equal(4, Data(de, 1).Count);
         Assert.Empty(Data(de, 2));
+
+        var notAModel = Add(new DeconstructModel(), Val(new Param_String(), "no model"));
+        Solve();
+        Assert.Equal("The model input is not valid.", Errors(notAModel));
     }
 
     [Fact]
@@ -292,10 +304,13 @@ public class PluginTests
         Pick(ct, 0, 1);
         Solve();
         Set(ct, 1, 6.0, 3.0);
-        var construct = Add(new ModelConstruct(), O(Grow(Opposed(), 1, 0)), O(ct));
+        var apply = Grow(Opposed(), 1, 0);
+        var construct = Add(new ModelConstruct(), O(apply), O(ct));
+        var noConstraint = Add(new ModelConstruct(), O(apply), Val(new Param_String(), "x"));
         Solve();
         Assert.Single(Data(construct, 1));
         Assert.Equal(1.0, Item<double>(construct, 2));
+        Assert.Equal("The transformation constraint is not valid.", Errors(noConstraint));
     }
 
     [Fact]
@@ -339,6 +354,7 @@ public class PluginTests
         var dot = Drawn(byId).Single();
         Assert.Equal("DrawDot", dot.Kind);
         Assert.Equal(PainterModel.Highlight_Color, dot.Color);
+        Assert.NotEqual(dot.Colors[0], dot.Colors[1]);
     }
 
     [Fact]
@@ -427,6 +443,18 @@ public class PluginTests
     }
 
     [Fact]
+    public void RuleInputsThatNameNoRule()
+    {
+        var empty = Add(new ConstructRuleForceIndeterminacies(), Add(new EmptyItem()));
+        var pastTheLast = Add(new ConstructTransformationConstraints(), Val(new Param_Integer(), 2));
+        var noFlip = Add(new ConstructRuleForceSelection(), Val(new Param_Integer(), 2), null, null, Add(new Param_Boolean()));
+        Solve();
+        Assert.Equal("The force indeterminacies rule is not valid.", Errors(empty));
+        Assert.Equal("The transformation constraint is not valid.", Errors(pastTheLast));
+        Assert.IsType<ForceSelection>(Data(noFlip).Single());
+    }
+
+    [Fact]
     public void ConstructPolicy()
     {
         var policy = Add(new ConstructPolicy(), Val(new Param_Integer(), -1, 1),
@@ -436,6 +464,11 @@ public class PluginTests
         Solve();
         var policies = Data(policy).Cast<Policy>().ToList();
         Assert.Equal(new[] { EntropyRate.Convergent, EntropyRate.Divergent }, policies.Select(p => p.entR).OrderBy(r => r).ToArray());
+
+        var defaults = Add(new ConstructPolicy(), Val(new Param_Integer(), 1), null, null, Val(new Param_GenericObject(), new ForceIndeterminacies(0.0, 0.0)));
+        Solve();
+        Assert.Equal(NodePlacementRule.Random, Item<Policy>(defaults).nodeP.nodePlacementRule);
+        Assert.Equal(ForceSelectionRule.Random, Item<Policy>(defaults).forceS.forceSelectionRule);
     }
 
     [Fact]
@@ -448,6 +481,27 @@ public class PluginTests
         Assert.Equal(0, model.NumberInterimForces);
         Assert.Equal("", Errors(apply));
         Assert.Equal(3, Drawn(apply).Count(c => c.Kind == "DrawLine"));
+        var pipeline = new DisplayPipeline();
+        apply.DrawViewportWires(new GH_PreviewArgs(pipeline));
+        Assert.Equal(DepthMode.Neutral, pipeline.DepthMode);
+
+        var minusOne = Add(new ApplyTransformation(), Val(new Param_Integer(), -1), apply.Params.Input[1].Sources[0], apply.Params.Input[2].Sources[0]);
+        minusOne.toggleDataSource = true;
+        Solve();
+        Assert.Equal("The number of iterations is not valid.", Errors(minusOne));
+
+        // The canvas draws wires, then objects: the body is teal and the Done button shows on it.
+        var b = apply.Attributes.Bounds;
+        using var bitmap = new Bitmap((int)b.Width + 1, (int)b.Height + 1);
+        using (var graphics = Graphics.FromImage(bitmap))
+        {
+            graphics.TranslateTransform(-b.X, -b.Y);
+            var canvas = new GH_Canvas { Graphics = graphics };
+            apply.Attributes.RenderToCanvas(canvas, GH_CanvasChannel.Wires);
+            apply.Attributes.RenderToCanvas(canvas, GH_CanvasChannel.Objects);
+        }
+        Assert.Equal(Color.FromArgb(115, 173, 175).ToArgb(), bitmap.GetPixel((int)b.Width / 2, 10).ToArgb());
+        Assert.Equal(GH_Skin.palette_white_standard.Fill.ToArgb(), bitmap.GetPixel(8, (int)b.Height - 16).ToArgb());
 
         Menu(apply, "Show Bar Labels").PerformClick();
         Assert.Contains(Drawn(apply), c => c.Kind == "DrawDot" && ((TextDot)c.Geometry).Text == "0");
@@ -476,9 +530,18 @@ public class PluginTests
         Assert.True(Drawn(fsd).Count > 1);
 
         var item = Menu(fsd, "Segment thickness (as integer)");
+        item.DropDownItems[1].PerformClick();
+        Assert.All(Drawn(fsd).Where(c => c.Kind == "DrawCurve" && c.Geometry is LineCurve), c => Assert.Equal(3, c.Thickness));
         ((ToolStripTextBox)item.DropDownItems[0]).Text = "7";
         item.DropDownItems[1].PerformClick();
         Assert.All(Drawn(fsd).Where(c => c.Kind == "DrawCurve" && c.Geometry is LineCurve), c => Assert.Equal(7, c.Thickness));
+
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        ((ToolStripTextBox)item.DropDownItems[0]).Text = "4.6";
+        item.DropDownItems[1].PerformClick();
+        System.Globalization.CultureInfo.CurrentCulture = culture;
+        Assert.All(Drawn(fsd).Where(c => c.Kind == "DrawCurve" && c.Geometry is LineCurve), c => Assert.Equal(5, c.Thickness));
     }
 
     [Fact]
