@@ -158,8 +158,7 @@ namespace LibraGH.Integration
                         }
                         else if (policy_goo.Count > iter_num)
                         {
-                            var range = policy_goo.GetRange(0, iter_num.Value);
-                            actual_policy_list = range;
+                            actual_policy_list = policy_goo.GetRange(0, iter_num.Value);
                         }
 
                         foreach (var policy in actual_policy_list)
@@ -296,16 +295,16 @@ namespace LibraGH.Integration
             base.AppendAdditionalMenuItems(menu);
 
             Menu_AppendSeparator(menu);
-            var force_set = Menu_AppendItem(menu, "Prioritize ForceSet", new EventHandler(PrioritizeForcesetHandler), true, prioritize_forceset);
-            var entropy_rate = Menu_AppendItem(menu, "Prioritize Entropy Rate", new EventHandler(PrioritizeERHandler), true, prioritize_entropy_rate);
+            Menu_AppendItem(menu, "Prioritize ForceSet", new EventHandler(PrioritizeForcesetHandler), true, prioritize_forceset);
+            Menu_AppendItem(menu, "Prioritize Entropy Rate", new EventHandler(PrioritizeERHandler), true, prioritize_entropy_rate);
             Menu_AppendSeparator(menu);
-            var node = Menu_AppendItem(menu, "Show Node Labels", new EventHandler(ShowNodeLabelsHandler), true, show_node_labels);
-            var force = Menu_AppendItem(menu, "Show (Interim) Force Labels", new EventHandler(ShowForceLabelsHandler), true, show_force_labels);
+            Menu_AppendItem(menu, "Show Node Labels", new EventHandler(ShowNodeLabelsHandler), true, show_node_labels);
+            Menu_AppendItem(menu, "Show (Interim) Force Labels", new EventHandler(ShowForceLabelsHandler), true, show_force_labels);
             Menu_AppendSeparator(menu);
-            var bar = Menu_AppendItem(menu, "Show Bar Labels", new EventHandler(ShowBarLabelsHandler), true, show_bar_labels);
-            var tension = Menu_AppendItem(menu, "Show Axial Force Labels", new EventHandler(ShowAxialForceLabelsHandler), true, show_magni_labels);
+            Menu_AppendItem(menu, "Show Bar Labels", new EventHandler(ShowBarLabelsHandler), true, show_bar_labels);
+            Menu_AppendItem(menu, "Show Axial Force Labels", new EventHandler(ShowAxialForceLabelsHandler), true, show_magni_labels);
             Menu_AppendSeparator(menu);
-            var clean = Menu_AppendItem(menu, "Clean Model", new EventHandler(CleanModelHandler), true, clean_model);
+            Menu_AppendItem(menu, "Clean Model", new EventHandler(CleanModelHandler), true, clean_model);
         }
         public override bool Write(GH_IWriter writer)
         {

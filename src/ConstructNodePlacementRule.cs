@@ -44,9 +44,9 @@ namespace LibraGH.Integration
                 // into rules.
                 foreach (var item in Enum.GetNames(typeof(NodePlacementRule)))
                 {
-                    if (item.ToString() != "Undefined")
+                    if (item != "Undefined")
                     {
-                        valueList.ListItems.Add(new GH_ValueListItem(item.ToString(), i.ToString()));
+                        valueList.ListItems.Add(new GH_ValueListItem(item, i.ToString()));
                         i++;
                     }
 
@@ -125,16 +125,9 @@ namespace LibraGH.Integration
                 return;
             }
 
-            double? minClr = null;
-            double minClr_;
-            if (GH_Converter.TryGetItem(DA, 1, out minClr_))
+            if (!GH_Converter.TryGetItem(DA, 1, out double minClr))
             {
-                minClr = minClr_;
-            }
-            else
-            {
-                // Without a clearance value, Geometry.Tolerance is used, so minClr is never null
-                // after this point.
+                // Without a clearance value, Geometry.Tolerance is used.
                 minClr = Geometry.Tolerance;
             }
 
@@ -150,7 +143,7 @@ namespace LibraGH.Integration
                 int seed;
                 if (GH_Converter.TryGetItem(DA, 2, out seed))
                 {
-                    np.Add(new NodePlacement(minClr.Value, seed));
+                    np.Add(new NodePlacement(minClr, seed));
                 }
                 else
                 {
@@ -168,7 +161,7 @@ namespace LibraGH.Integration
                 {
                     foreach (var tValue in tValues)
                     {
-                        np.Add(new NodePlacement(nodePrule, minClr.Value, tValue));
+                        np.Add(new NodePlacement(nodePrule, minClr, tValue));
                     }
                 }
                 else
@@ -202,7 +195,7 @@ namespace LibraGH.Integration
                         {
                             angleModified = angle;
                         }
-                        np.Add(new NodePlacement(nodePrule, minClr.Value, angleModified));
+                        np.Add(new NodePlacement(nodePrule, minClr, angleModified));
                     }
                 }
                 else
@@ -239,7 +232,7 @@ namespace LibraGH.Integration
                 // reports an error until CallBack removes it.
                 if (Params.Input.Count == 2)
                 {
-                    np.Add(new NodePlacement(nodePrule, minClr.Value));
+                    np.Add(new NodePlacement(nodePrule, minClr));
                 }
                 else
                 {
@@ -251,7 +244,7 @@ namespace LibraGH.Integration
             {
                 if (Params.Input.Count == 2)
                 {
-                    np.Add(new NodePlacement(nodePrule, minClr.Value));
+                    np.Add(new NodePlacement(nodePrule, minClr));
                 }
                 else
                 {

@@ -48,9 +48,9 @@ namespace LibraGH.Integration
                 {
                     // Undefined is left out of the list, and i counts only the kept names, so list
                     // values are consecutive starting from 0.
-                    if (name.ToString() != "Undefined")
+                    if (name != "Undefined")
                     {
-                        menu.ListItems.Add(new GH_ValueListItem(name.ToString(), i.ToString()));
+                        menu.ListItems.Add(new GH_ValueListItem(name, i.ToString()));
                         i++;
                     }
                 }
@@ -133,7 +133,7 @@ namespace LibraGH.Integration
             // The input layout is changed in a scheduled callback instead of inside SolveInstance,
             // since the parameter list is not altered while a solution is running.
             GH_Document doc = OnPingDocument();
-            doc.ScheduleSolution(0, new GH_Document.GH_ScheduleDelegate(CallBack));
+            doc.ScheduleSolution(0, CallBack);
 
             // Output is produced only when the inputs already match the rule; on the first solve
             // after a rule change the checks fail, and the scheduled callback rebuilds the inputs
@@ -245,7 +245,7 @@ namespace LibraGH.Integration
         }
         public bool CanRemoveParameter(GH_ParameterSide side, int index)
         {
-            return false; ;
+            return false;
         }
         public bool DestroyParameter(GH_ParameterSide side, int index)
         {

@@ -51,9 +51,9 @@ namespace LibraGH.Integration
         {
           // These rule names are left out of the list. The running index j therefore skips them,
           // and RemapForceSelectionRule must map these compacted indices back to the right rules.
-          if (item.ToString() != "Undefined" && item.ToString() != "ClosestToBoundary" && item.ToString() != "FurthestToBoundary" && item.ToString() != "IndexExplicit" && item.ToString() != "ManuallyExplicit")
+          if (item != "Undefined" && item != "ClosestToBoundary" && item != "FurthestToBoundary" && item != "IndexExplicit" && item != "ManuallyExplicit")
           {
-            valueList.ListItems.Add(new GH_ValueListItem(item.ToString(), j.ToString()));
+            valueList.ListItems.Add(new GH_ValueListItem(item, j.ToString()));
             j++;
           }
         }
@@ -202,8 +202,7 @@ namespace LibraGH.Integration
       }
       else if (DA.TryGetItem(1, out string resultTypeStr))
       {
-        int.TryParse(resultTypeStr, out int value);
-        typeOfForceSet = value;
+        int.TryParse(resultTypeStr, out typeOfForceSet);
         if (typeOfForceSet >= 0 && typeOfForceSet <= Enum.GetNames(typeof(ForceSetType)).Length - 1)
         {
           type = TransformationHelper.RemapForceSetType(typeOfForceSet);
@@ -236,8 +235,7 @@ namespace LibraGH.Integration
       }
       else if (DA.TryGetItem(2, out string resultConfigStr))
       {
-        int.TryParse(resultConfigStr, out int value);
-        topoConfig = value;
+        int.TryParse(resultConfigStr, out topoConfig);
         if (topoConfig >= 0 && topoConfig <= Enum.GetNames(typeof(TopologicalConfiguration)).Length - 1)
         {
           config = TransformationHelper.RemapTopologicalConfiguration(topoConfig);

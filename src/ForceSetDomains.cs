@@ -68,10 +68,7 @@ namespace LibraGH.Integration
                 Attributes.PerformLayout();
 
                 // list construction
-                GH_ValueList entropyRateList = new GH_ValueList()
-                {
-
-                };
+                GH_ValueList entropyRateList = new GH_ValueList();
                 // The item values -1, 0 and 1 are the same integers accepted by SolveInstance and
                 // passed to RemapEntropyRate.
                 entropyRateList.ListItems.Clear();
@@ -148,8 +145,8 @@ namespace LibraGH.Integration
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The model input is not valid.");
                 return;
-            };
-            if (!GH_Converter.TryGetItem(DA, 2, out forceSet)) { this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The given forceset is not valid"); return; };
+            }
+            if (!GH_Converter.TryGetItem(DA, 2, out forceSet)) { this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The given forceset is not valid"); return; }
             // A null force set produces no outputs and no drawing, but no error message either.
             if (!forceSet.IsNull())
             {

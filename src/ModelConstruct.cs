@@ -95,7 +95,7 @@ public class ModelConstruct : BaseComponent
 
         // Share of stock-length bars, e.g. 3 matching bars out of 8 gives 0.375. A model with no
         // bars gives 0/0, which is NaN in double arithmetic.
-        double ratio = (double)predefinedBars.Count / (double)model.NumberBars;
+        double ratio = (double)predefinedBars.Count / model.NumberBars;
 
         // Rounded to three decimals for display.
         DA.SetData(2, Math.Round(ratio, 3));

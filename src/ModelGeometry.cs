@@ -129,11 +129,8 @@ public class ModelGeometry : BaseComponent
             forceScale = 1.0;
         }
 
-         // Nodal radius goes in too, presumably so force lines can be offset from the node
-         // circles.
-         var (exForces, inForces) = model.GetExteriorInteriorForces(forceScale, nodalRadius);
-        var curveForcesExt = exForces;
-        var curveForcesInt = inForces;
+        // Nodal radius goes in too, so the force lines start at the node circles.
+        var (curveForcesExt, curveForcesInt) = model.GetExteriorInteriorForces(forceScale, nodalRadius);
 
         var tupleNodesBars = model.GetNodesBars();
         var barsCurveT = tupleNodesBars.Item1;

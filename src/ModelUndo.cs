@@ -140,12 +140,12 @@ namespace LibraGH.Integration
       base.AppendAdditionalMenuItems(menu);
 
       GH_DocumentObject.Menu_AppendSeparator(menu);
-      ToolStripMenuItem item1 = GH_DocumentObject.Menu_AppendItem(menu, "Show Node Labels", ShowNodeLabelsHandler, true, show_node_labels);
-      ToolStripMenuItem item2 = GH_DocumentObject.Menu_AppendItem(menu, "Show (Interim) Force Labels", ShowForceLabelsHandler, true, show_force_labels);
+      GH_DocumentObject.Menu_AppendItem(menu, "Show Node Labels", ShowNodeLabelsHandler, true, show_node_labels);
+      GH_DocumentObject.Menu_AppendItem(menu, "Show (Interim) Force Labels", ShowForceLabelsHandler, true, show_force_labels);
 
       GH_DocumentObject.Menu_AppendSeparator(menu);
-      ToolStripMenuItem item3 = GH_DocumentObject.Menu_AppendItem(menu, "Show Bar Labels", ShowBarLabelsHandler, true, show_bar_labels);
-      ToolStripMenuItem item4 = GH_DocumentObject.Menu_AppendItem(menu, "Show Axial Force Labels", ShowAxialForceLabelsHandler, true, show_magni_labels);
+      GH_DocumentObject.Menu_AppendItem(menu, "Show Bar Labels", ShowBarLabelsHandler, true, show_bar_labels);
+      GH_DocumentObject.Menu_AppendItem(menu, "Show Axial Force Labels", ShowAxialForceLabelsHandler, true, show_magni_labels);
     }
 
     /// <summary>

@@ -50,8 +50,8 @@ namespace LibraGH.Integration
                 scaleslider.CreateAttributes();
                 // The slider is added without an undo record, at the maximum int index, so it goes
                 // to the top of the draw order.
-                document.AddObject((IGH_DocumentObject)scaleslider, false, 2147483647);
-                this.Params.Input[2].AddSource((IGH_Param)scaleslider);
+                document.AddObject(scaleslider, false, int.MaxValue);
+                this.Params.Input[2].AddSource(scaleslider);
 
                 // Magnitude slider, 0 to 1 with three decimals, starting at 0.5.
                 scaleslider.Slider.Minimum = 0;
@@ -71,8 +71,8 @@ namespace LibraGH.Integration
 
                 var forcesSlider = new GH_NumberSlider();
                 forcesSlider.CreateAttributes();
-                document.AddObject((IGH_DocumentObject)forcesSlider, false, 2147483647);
-                this.Params.Input[3].AddSource((IGH_Param)forcesSlider);
+                document.AddObject(forcesSlider, false, int.MaxValue);
+                this.Params.Input[3].AddSource(forcesSlider);
 
                 // The force count slider spans 2 to 8 with no decimals, the same range
                 // SolveInstance accepts.
@@ -91,8 +91,8 @@ namespace LibraGH.Integration
 
                 var angleSlider = new GH_NumberSlider();
                 angleSlider.CreateAttributes();
-                document.AddObject((IGH_DocumentObject)angleSlider, false, 2147483647);
-                this.Params.Input[4].AddSource((IGH_Param)angleSlider);
+                document.AddObject(angleSlider, false, int.MaxValue);
+                this.Params.Input[4].AddSource(angleSlider);
 
                 // Angle slider in whole degrees, 0 to 180, starting at 0.
                 angleSlider.Slider.Minimum = 0;

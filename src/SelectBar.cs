@@ -82,7 +82,7 @@ namespace LibraGH.Integration
             base.AppendAdditionalMenuItems(menu);
 
             Menu_AppendSeparator(menu);
-            var label = Menu_AppendItem(menu, "Show Bar Labels", new EventHandler(ShowBarLabelsHandler), true, show_bar_labels);
+            Menu_AppendItem(menu, "Show Bar Labels", new EventHandler(ShowBarLabelsHandler), true, show_bar_labels);
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace LibraGH.Integration
             base.AppendAdditionalMenuItems(menu);
 
             Menu_AppendSeparator(menu);
-            var label = Menu_AppendItem(menu, "Show (Interim) Force Labels", new EventHandler(ShowForceLabelsHandler), true, show_force_labels);
+            Menu_AppendItem(menu, "Show (Interim) Force Labels", new EventHandler(ShowForceLabelsHandler), true, show_force_labels);
         }
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace LibraGH.Integration
             base.AppendAdditionalMenuItems(menu);
 
             Menu_AppendSeparator(menu);
-            var label = Menu_AppendItem(menu, "Show Node Labels", new EventHandler(ShowNodeLabelsHandler), true, show_node_labels);
+            Menu_AppendItem(menu, "Show Node Labels", new EventHandler(ShowNodeLabelsHandler), true, show_node_labels);
         }
 
         /// <summary>
