@@ -122,17 +122,17 @@ namespace LibraGH.Integration
                     List<GH_ObjectWrapper> policy_list = new List<GH_ObjectWrapper>();
                     if (DA.GetDataList(2, policy_list))
                     {
-                        List<LibraLib.Policy> policy_goo = new List<LibraLib.Policy>();
+                        List<LibraLib.Policy> input_policies = new List<LibraLib.Policy>();
                         foreach (var item in policy_list)
                         {
                             // Wrapped items that are not a Policy are silently dropped.
                             object policy = item.ScriptVariable();
                             if (policy is LibraLib.Policy)
                             {
-                                policy_goo.Add(new LibraLib.Policy((LibraLib.Policy)policy));
+                                input_policies.Add(new LibraLib.Policy((LibraLib.Policy)policy));
                             }
                         }
-                        if (policy_goo.Count == 0)
+                        if (input_policies.Count == 0)
                         {
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The policy input is not valid.");
                             return;
@@ -145,20 +145,20 @@ namespace LibraGH.Integration
                         // three copies of the first policy are made. With 3 iterations and 5
                         // policies, only the first three are used. With equal counts, the list is
                         // used as is.
-                        if (policy_goo.Count == iter_num)
+                        if (input_policies.Count == iter_num)
                         {
-                            actual_policy_list = policy_goo;
+                            actual_policy_list = input_policies;
                         }
-                        else if (policy_goo.Count < iter_num)
+                        else if (input_policies.Count < iter_num)
                         {
                             for (int i = 0; i < iter_num; i++)
                             {
-                                actual_policy_list.Add(new LibraLib.Policy(policy_goo[0].forceS, policy_goo[0].nodeP, policy_goo[0].forceI, policy_goo[0].entR, policy_goo[0].constraint));
+                                actual_policy_list.Add(new LibraLib.Policy(input_policies[0].forceS, input_policies[0].nodeP, input_policies[0].forceI, input_policies[0].entR, input_policies[0].constraint));
                             }
                         }
-                        else if (policy_goo.Count > iter_num)
+                        else if (input_policies.Count > iter_num)
                         {
-                            actual_policy_list = policy_goo.GetRange(0, iter_num.Value);
+                            actual_policy_list = input_policies.GetRange(0, iter_num.Value);
                         }
 
                         foreach (var policy in actual_policy_list)

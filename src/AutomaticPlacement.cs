@@ -58,7 +58,6 @@ namespace LibraGH.Integration
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            //Buttom to started
             bool go = false;
             DA.GetData(0, ref go);
             // Runs only while the button reports true; each press adds another complete set, so
@@ -76,20 +75,20 @@ namespace LibraGH.Integration
                 forceSelection.Attributes.Pivot = new System.Drawing.PointF(pivot.X + 20, pivot.Y + 120);
                 GrasshopperDocument.AddObject(forceSelection, false, int.MaxValue);
 
-                var nodePlacementrule = new ConstructNodePlacementRule();
-                nodePlacementrule.CreateAttributes();
-                nodePlacementrule.Attributes.Pivot = new System.Drawing.PointF(pivot.X + 20, pivot.Y + 245);
-                GrasshopperDocument.AddObject(nodePlacementrule, false, int.MaxValue);
+                var nodePlacementRule = new ConstructNodePlacementRule();
+                nodePlacementRule.CreateAttributes();
+                nodePlacementRule.Attributes.Pivot = new System.Drawing.PointF(pivot.X + 20, pivot.Y + 245);
+                GrasshopperDocument.AddObject(nodePlacementRule, false, int.MaxValue);
 
                 var forceIndeterminacies = new ConstructRuleForceIndeterminacies();
                 forceIndeterminacies.CreateAttributes();
                 forceIndeterminacies.Attributes.Pivot = new System.Drawing.PointF(pivot.X + 24, pivot.Y + 355);
                 GrasshopperDocument.AddObject(forceIndeterminacies, false, int.MaxValue);
 
-                var trasnformationContraints = new ConstructTransformationConstraints();
-                trasnformationContraints.CreateAttributes();
-                trasnformationContraints.Attributes.Pivot = new System.Drawing.PointF(pivot.X + 3, pivot.Y + 465);
-                GrasshopperDocument.AddObject(trasnformationContraints, false, int.MaxValue);
+                var transformationConstraints = new ConstructTransformationConstraints();
+                transformationConstraints.CreateAttributes();
+                transformationConstraints.Attributes.Pivot = new System.Drawing.PointF(pivot.X + 3, pivot.Y + 465);
+                GrasshopperDocument.AddObject(transformationConstraints, false, int.MaxValue);
 
                 var policy = new ConstructPolicy();
                 policy.CreateAttributes();
@@ -99,9 +98,9 @@ namespace LibraGH.Integration
                 // force indeterminacy and transformation constraint rules; input 0 is left unwired
                 // here.
                 policy.Params.Input[1].AddSource(forceSelection.Params.Output[0]);
-                policy.Params.Input[2].AddSource(nodePlacementrule.Params.Output[0]);
+                policy.Params.Input[2].AddSource(nodePlacementRule.Params.Output[0]);
                 policy.Params.Input[3].AddSource(forceIndeterminacies.Params.Output[0]);
-                policy.Params.Input[4].AddSource(trasnformationContraints.Params.Output[0]);
+                policy.Params.Input[4].AddSource(transformationConstraints.Params.Output[0]);
 
                 var applyPolicy = new ApplyTransformation();
                 applyPolicy.CreateAttributes();
@@ -112,42 +111,42 @@ namespace LibraGH.Integration
                 applyPolicy.Params.Input[2].AddSource(policy.Params.Output[0]);
 
                 //Grouping all components
-                List<Guid> GroupHelper = new List<Guid> { forceSelection.InstanceGuid, nodePlacementrule.InstanceGuid, forceIndeterminacies.InstanceGuid, trasnformationContraints.InstanceGuid, policy.InstanceGuid };
+                List<Guid> groupMembers = new List<Guid> { forceSelection.InstanceGuid, nodePlacementRule.InstanceGuid, forceIndeterminacies.InstanceGuid, transformationConstraints.InstanceGuid, policy.InstanceGuid };
                 // Collects the sources each new component wired to itself in AddedToDocument, such
                 // as value lists and sliders, so they join the group too.
-                foreach (var input1 in forceSelection.Params.Input)
-                {
-                    foreach (var source in input1.Sources)
-                    {
-                        GroupHelper.Add(source.InstanceGuid);
-                    }
-                }
-                foreach (var input in nodePlacementrule.Params.Input)
+                foreach (var input in forceSelection.Params.Input)
                 {
                     foreach (var source in input.Sources)
                     {
-                        GroupHelper.Add(source.InstanceGuid);
+                        groupMembers.Add(source.InstanceGuid);
+                    }
+                }
+                foreach (var input in nodePlacementRule.Params.Input)
+                {
+                    foreach (var source in input.Sources)
+                    {
+                        groupMembers.Add(source.InstanceGuid);
                     }
                 }
                 foreach (var input in forceIndeterminacies.Params.Input)
                 {
                     foreach (var source in input.Sources)
                     {
-                        GroupHelper.Add(source.InstanceGuid);
+                        groupMembers.Add(source.InstanceGuid);
                     }
                 }
-                foreach (var input in trasnformationContraints.Params.Input)
+                foreach (var input in transformationConstraints.Params.Input)
                 {
                     foreach (var source in input.Sources)
                     {
-                        GroupHelper.Add(source.InstanceGuid);
+                        groupMembers.Add(source.InstanceGuid);
                     }
                 }
                 foreach (var input in policy.Params.Input)
                 {
                     foreach (var source in input.Sources)
                     {
-                        GroupHelper.Add(source.InstanceGuid);
+                        groupMembers.Add(source.InstanceGuid);
                     }
                 }
                 var group = new GH_Group();
@@ -157,13 +156,13 @@ namespace LibraGH.Integration
                 // The group is added before members are assigned; inserting at ObjectCount places
                 // it at the end of the object list.
                 GrasshopperDocument.AddObject(group, false, GrasshopperDocument.ObjectCount);
-                for (int i = 0; i < GroupHelper.Count; i++)
+                for (int i = 0; i < groupMembers.Count; i++)
                 {
                     // Any failure while adding a member is ignored, so one bad id does not stop
                     // the rest from being grouped.
                     try
                     {
-                        group.AddObject(GroupHelper[i]);
+                        group.AddObject(groupMembers[i]);
                     }
                     catch
                     { }

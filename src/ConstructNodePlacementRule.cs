@@ -271,7 +271,6 @@ namespace LibraGH.Integration
 
             if (nodePrule == NodePlacementRule.UserDefinedPoint)
             {
-                //Here we need to insert some additional inputs
                 if (Params.Input.Count == 3 && Params.Input[2].NickName == "Point")
                     return;
 

@@ -149,12 +149,12 @@ namespace LibraGH.Integration
 
             //Set node placement rule
             List<NodePlacement> nodePlacements = new List<NodePlacement>();
-            List<GH_ObjectWrapper> gNodeProsition = new List<GH_ObjectWrapper>();
+            List<GH_ObjectWrapper> gNodePlacements = new List<GH_ObjectWrapper>();
             // An empty or unconnected input falls back to a single random placement, so count3 is
             // never zero.
-            if (DA.GetDataList(2, gNodeProsition))
+            if (DA.GetDataList(2, gNodePlacements))
             {
-                foreach (GH_ObjectWrapper gnp in gNodeProsition)
+                foreach (GH_ObjectWrapper gnp in gNodePlacements)
                 {
                     object value = gnp.ScriptVariable();
                     if (value is NodePlacement)

@@ -64,10 +64,10 @@ namespace LibraGH.Integration
         document.AddObject(valueList, false, int.MaxValue);
         Params.Input[0].AddSource(valueList);
 
-        PointF preFixSrc = Params.Input[0].Attributes.Pivot;
+        PointF pivot = Params.Input[0].Attributes.Pivot;
         // The offsets place each helper object to the left of its input grip. They depend on the
         // width of that object, so they differ per input.
-        valueList.Attributes.Pivot = new PointF(preFixSrc.X - 238, preFixSrc.Y - 11);
+        valueList.Attributes.Pivot = new PointF(pivot.X - 238, pivot.Y - 11);
       }
 
       // Force Set Type 
@@ -85,8 +85,8 @@ namespace LibraGH.Integration
         document.AddObject(valueList, false, 1);
         Params.Input[1].AddSource(valueList);
 
-        PointF preFixSrc = Params.Input[1].Attributes.Pivot;
-        valueList.Attributes.Pivot = new PointF(preFixSrc.X - 142, preFixSrc.Y - 11);
+        PointF pivot = Params.Input[1].Attributes.Pivot;
+        valueList.Attributes.Pivot = new PointF(pivot.X - 142, pivot.Y - 11);
       }
 
       // Topological Configuration
@@ -104,8 +104,8 @@ namespace LibraGH.Integration
         document.AddObject(valueList, false, 1);
         Params.Input[2].AddSource(valueList);
 
-        PointF preFixSrc = Params.Input[2].Attributes.Pivot;
-        valueList.Attributes.Pivot = new PointF(preFixSrc.X - 144 , preFixSrc.Y - 11);
+        PointF pivot = Params.Input[2].Attributes.Pivot;
+        valueList.Attributes.Pivot = new PointF(pivot.X - 144 , pivot.Y - 11);
       }
 
       // Binomial Flip
@@ -118,8 +118,8 @@ namespace LibraGH.Integration
         document.AddObject(valueBool, false, int.MaxValue);
         Params.Input[3].AddSource(valueBool);
 
-        PointF preFixSrc = Params.Input[3].Attributes.Pivot;
-        valueBool.Attributes.Pivot = new PointF(preFixSrc.X - 161, preFixSrc.Y - 11);
+        PointF pivot = Params.Input[3].Attributes.Pivot;
+        valueBool.Attributes.Pivot = new PointF(pivot.X - 161, pivot.Y - 11);
       }
 
         base.AddedToDocument(document);
@@ -161,7 +161,7 @@ namespace LibraGH.Integration
       forceSrule = ForceSelectionRule.Undefined;
 
       // user input 0 => force selection rule
-      List<ForceSelectionRule> forceSIdx = new List<ForceSelectionRule>();
+      List<ForceSelectionRule> rules = new List<ForceSelectionRule>();
       List<int> listInt;
       if (DA.TryGetList(0, out listInt))
       {
@@ -171,7 +171,7 @@ namespace LibraGH.Integration
           // Undefined rule would make CallBack re-solve for ever.
           if (item >= 0 && item < Enum.GetNames(typeof(ForceSelectionRule)).Length-1)
           {
-            forceSIdx.Add(TransformationHelper.RemapForceSelectionRule(item));
+            rules.Add(TransformationHelper.RemapForceSelectionRule(item));
           }
           else
           {
@@ -262,17 +262,17 @@ namespace LibraGH.Integration
       // This matches list lengths by broadcasting a single value. For example, Flip [true] with 3
       // rules becomes [true, true, true], and a single rule with 3 flips becomes 3 copies of that
       // rule.
-      if (flipOrder.Count != forceSIdx.Count)
+      if (flipOrder.Count != rules.Count)
       {
-        if (flipOrder.Count == 1 && forceSIdx.Count > 1)
+        if (flipOrder.Count == 1 && rules.Count > 1)
         {
-          flipOrder = Enumerable.Repeat(flipOrder[0], forceSIdx.Count).ToList();
+          flipOrder = Enumerable.Repeat(flipOrder[0], rules.Count).ToList();
         }
-        else if (flipOrder.Count > 1 && forceSIdx.Count == 1)
+        else if (flipOrder.Count > 1 && rules.Count == 1)
         {
-          forceSIdx = Enumerable.Repeat(forceSIdx[0], flipOrder.Count).ToList();
+          rules = Enumerable.Repeat(rules[0], flipOrder.Count).ToList();
         }
-        else if (flipOrder.Count > 1 && forceSIdx.Count > 1 && flipOrder.Count != forceSIdx.Count)
+        else if (flipOrder.Count > 1 && rules.Count > 1 && flipOrder.Count != rules.Count)
         {
           AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The number of 'Flip' and 'index' values must be identical.");
           return;
@@ -287,11 +287,11 @@ namespace LibraGH.Integration
 
 
       List<ForceSelection> forceSs = new List<ForceSelection>();
-      for (int i = 0; i < forceSIdx.Count; i++)
+      for (int i = 0; i < rules.Count; i++)
       {
         // Only the last rule in the list survives in this field. CallBack uses it to decide which
         // extra input to show.
-        forceSrule = forceSIdx[i];
+        forceSrule = rules[i];
 
         if (forceSrule == ForceSelectionRule.ClosestToPoint)
         {
@@ -309,7 +309,7 @@ namespace LibraGH.Integration
             forceSs.Add(new ForceSelection(type, config, pt, flipOrder[i]));
           }
         }
-        else if (forceSIdx[i] == ForceSelectionRule.Random)
+        else if (rules[i] == ForceSelectionRule.Random)
         {
           // call additional input for integer seed value
           int intSeed = 0;
@@ -318,12 +318,12 @@ namespace LibraGH.Integration
           {
             intSeed = resultSeed;
           }
-          forceSs.Add(new ForceSelection(forceSIdx[i], type, config, intSeed, flipOrder[i]));
+          forceSs.Add(new ForceSelection(rules[i], type, config, intSeed, flipOrder[i]));
 
         }
         else if (Params.Input.Count == 4)
         {
-          forceSs.Add(new ForceSelection(forceSIdx[i], type, config, flipOrder[i]));
+          forceSs.Add(new ForceSelection(rules[i], type, config, flipOrder[i]));
         }
       }
       DA.SetDataList(0, forceSs);

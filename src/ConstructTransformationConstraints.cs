@@ -50,8 +50,8 @@ namespace LibraGH.Integration
                 document.AddObject(valueList, false, int.MaxValue);
                 Params.Input[0].AddSource(valueList);
 
-                PointF preFixSrc = Params.Input[0].Attributes.Pivot;
-                valueList.Attributes.Pivot = new PointF(preFixSrc.X - 186, preFixSrc.Y - 11);
+                PointF pivot = Params.Input[0].Attributes.Pivot;
+                valueList.Attributes.Pivot = new PointF(pivot.X - 186, pivot.Y - 11);
             }
 
             base.AddedToDocument(document);

@@ -44,14 +44,14 @@ public class DeconstructModel : BaseComponent
         // A missing input, or one that is neither a Model nor a ModelGoo, is reported as an error.
         if (DA.GetData(0, ref goo))
         {
-            var x = goo.ScriptVariable();
-            if (x is Model model)
+            var value = goo.ScriptVariable();
+            if (value is Model model)
             {
                 // Outputs come from a fresh Model built from the input, whether it arrived as a
                 // Model or wrapped as ModelGoo.
                 copy = new Model(model);
             }
-            else if (x is ModelGoo modelGoo)
+            else if (value is ModelGoo modelGoo)
             {
                 copy = new Model(modelGoo);
             }

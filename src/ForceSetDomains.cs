@@ -236,37 +236,37 @@ namespace LibraGH.Integration
             // The text box edits a pending string; nothing changes until the matching commit
             // handler runs. The index-1 DropDownItem is the commit entry this handler is attached
             // to.
-            Menu_AppendTextItem(segThicknessMenuItem.DropDown, segThickness.ToString(CultureInfo.InvariantCulture), null, TextChanged1, true);
-            segThicknessMenuItem.DropDownItems[1].Click += CommitChanges1;
+            Menu_AppendTextItem(segThicknessMenuItem.DropDown, segThickness.ToString(CultureInfo.InvariantCulture), null, SegThicknessTextChanged, true);
+            segThicknessMenuItem.DropDownItems[1].Click += CommitSegThickness;
 
             Menu_AppendSeparator(menu);
 
 
             ToolStripMenuItem hatchScaleMenuItem = Menu_AppendItem(menu, "Hatch scale (as double)");
-            Menu_AppendTextItem(hatchScaleMenuItem.DropDown, hatchScale.ToString(CultureInfo.InvariantCulture), null, TextChanged2, true);
-            hatchScaleMenuItem.DropDownItems[1].Click += CommitChanges2;
+            Menu_AppendTextItem(hatchScaleMenuItem.DropDown, hatchScale.ToString(CultureInfo.InvariantCulture), null, HatchScaleTextChanged, true);
+            hatchScaleMenuItem.DropDownItems[1].Click += CommitHatchScale;
 
             ToolStripMenuItem hatchRotationMenuItem = Menu_AppendItem(menu, "Hatch rotation (in radians)");
-            Menu_AppendTextItem(hatchRotationMenuItem.DropDown, hatchRotation.ToString(CultureInfo.InvariantCulture), null, TextChanged3, true);
-            hatchRotationMenuItem.DropDownItems[1].Click += CommitChanges3;
+            Menu_AppendTextItem(hatchRotationMenuItem.DropDown, hatchRotation.ToString(CultureInfo.InvariantCulture), null, HatchRotationTextChanged, true);
+            hatchRotationMenuItem.DropDownItems[1].Click += CommitHatchRotation;
         }
 
-        private void TextChanged1(GH_MenuTextBox sender, string newText)
+        private void SegThicknessTextChanged(GH_MenuTextBox sender, string newText)
         {
             segThicknessString = newText;
         }
 
-        private void TextChanged2(GH_MenuTextBox sender, string newText)
+        private void HatchScaleTextChanged(GH_MenuTextBox sender, string newText)
         {
             hatchScaleString = newText;
         }
 
-        private void TextChanged3(GH_MenuTextBox sender, string newText)
+        private void HatchRotationTextChanged(GH_MenuTextBox sender, string newText)
         {
             hatchRotationString = newText;
         }
 
-        private void CommitChanges1(object sender, EventArgs e)
+        private void CommitSegThickness(object sender, EventArgs e)
         {
             // Text is read with the invariant culture, as the box shows it; a commit without an
             // edit or with text that is no number changes nothing. A value with a fraction passes
@@ -278,20 +278,20 @@ namespace LibraGH.Integration
             ExpireSolution(true);
         }
 
-        private void CommitChanges2(object sender, EventArgs e)
+        private void CommitHatchScale(object sender, EventArgs e)
         {
             if (!double.TryParse(hatchScaleString, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) || RhinoMath.EpsilonEquals(value, hatchScale, double.Epsilon)) return;
             hatchScale = value;
             ExpireSolution(true);
         }
 
-        private void CommitChanges3(object sender, EventArgs e)
+        private void CommitHatchRotation(object sender, EventArgs e)
         {
             if (!double.TryParse(hatchRotationString, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) || RhinoMath.EpsilonEquals(value, hatchRotation, double.Epsilon)) return;
             hatchRotation = value;
             ExpireSolution(true);
         }
-        #region Serialiizing input
+        #region Serialization
         public override bool Write(GH_IO.Serialization.GH_IWriter writer)
         {
             // These keys have to match those in Read exactly; renaming one silently drops the
@@ -317,7 +317,7 @@ namespace LibraGH.Integration
         }
         #endregion
         #endregion
-        #region (De)Serialization
+        #region Component Guid
 
         /// <summary>
         /// Gets the unique ID for this component.

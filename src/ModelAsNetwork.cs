@@ -67,12 +67,12 @@ public class ModelAsNetwork : BaseComponent
 
         var bars = graph.Bars();
 
-        var tupeNN = graph.ConnectedNN();
-        var ENN = graph.ConnectedNE();
+        var tupleNN = graph.ConnectedNN();
+        var NE = graph.ConnectedNE();
         var tupleEE = graph.ConnectedEE();
         // The second item of the node-to-node result serves as the weights for the degree matrix
         // and as the Valency output.
-        var weights = tupeNN.Item2.ToList();
+        var weights = tupleNN.Item2.ToList();
 
         // A and D are built once and shared by the Laplacian matrix and its text form, so both
         // come from the same inputs.
@@ -85,8 +85,8 @@ public class ModelAsNetwork : BaseComponent
         DA.SetDataList(2, bars.Item1.ToList());
         DA.SetDataList(3, bars.Item2.ToList());
         // Output indices must stay in the order registered in RegisterOutputParams.
-        DA.SetDataTree(4, GH_Converter.ToDataTree(tupeNN.Item1));
-        DA.SetDataTree(5, GH_Converter.ToDataTree(ENN));
+        DA.SetDataTree(4, GH_Converter.ToDataTree(tupleNN.Item1));
+        DA.SetDataTree(5, GH_Converter.ToDataTree(NE));
         DA.SetDataTree(6, GH_Converter.ToDataTree(tupleEE.Item1));
         // The second item of the edge-to-edge result is the edge-to-node connectivity.
         DA.SetDataTree(7, GH_Converter.ToDataTree(tupleEE.Item2));

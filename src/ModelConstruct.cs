@@ -70,9 +70,8 @@ public class ModelConstruct : BaseComponent
 
         foreach (var bar in model.Bars)
         {
-            // Despite its name, this flag is set when the bar matches a stock length, so a false
-            // value marks a custom bar.
-            bool isCustomBar = false;
+            // Set when the bar matches a stock length, so a false value marks a custom bar.
+            bool isPredefinedBar = false;
 
             foreach (double length in constraint.predefinedLengths)
             {
@@ -81,12 +80,12 @@ public class ModelConstruct : BaseComponent
                 if (Math.Abs(bar.Length - length) < Geometry.Tolerance)
                 {
                     predefinedBars.Add(bar);
-                    isCustomBar = true;
+                    isPredefinedBar = true;
                     break;
                 }
             }
 
-            if (!isCustomBar)
+            if (!isPredefinedBar)
                 customBars.Add(bar);
         }
 

@@ -133,10 +133,10 @@ public class ModelGeometry : BaseComponent
         var (curveForcesExt, curveForcesInt) = model.GetExteriorInteriorForces(forceScale, nodalRadius);
 
         var tupleNodesBars = model.GetNodesBars();
-        var barsCurveT = tupleNodesBars.Item1;
-        var barsCurveTB = tupleNodesBars.Item2;
-        var nodesC = tupleNodesBars.Item4;
-        var nodesCirclesC = new List<Circle>();
+        var barsCompression = tupleNodesBars.Item1;
+        var barsTension = tupleNodesBars.Item2;
+        var nodes = tupleNodesBars.Item4;
+        var nodesCircles = new List<Circle>();
 
         // Reads the active Rhino view camera so the node circles face the viewer; if the model was
         // built while the camera pointed elsewhere, the circles will lag until the component
@@ -147,8 +147,8 @@ public class ModelGeometry : BaseComponent
         Vector3d cameraDirection = viewport.CameraDirection;
 
         if (nodalRadius > 0.0)
-            foreach (var node in nodesC)
-                nodesCirclesC.Add(new Circle(new Plane(node, cameraDirection), nodalRadius));
+            foreach (var node in nodes)
+                nodesCircles.Add(new Circle(new Plane(node, cameraDirection), nodalRadius));
 
         if (mirrorPlane.IsValid)
         {
@@ -156,10 +156,10 @@ public class ModelGeometry : BaseComponent
             // both the originals and their reflections.
             var curveForcesExtMirror  = new List<Curve>(curveForcesExt);
             var curveForcesIntMirror  = new List<Curve>(curveForcesInt);
-            var barsCurveTMirror      = new List<Curve>(barsCurveT);
-            var barsCurveTBMirror     = new List<Curve>(barsCurveTB);
-            var nodesCurveCMirror     = new List<Point3d>(nodesC);
-            var nodesCirclesCMirror   = new List<Circle>();
+            var barsCompressionMirror = new List<Curve>(barsCompression);
+            var barsTensionMirror     = new List<Curve>(barsTension);
+            var nodesMirror           = new List<Point3d>(nodes);
+            var nodesCirclesMirror    = new List<Circle>();
 
             // The plane is turned into equation coefficients, which MirrorPt uses to reflect each
             // point.
@@ -172,42 +172,42 @@ public class ModelGeometry : BaseComponent
             foreach (var item in curveForcesInt)
                 curveForcesIntMirror.Add(new LineCurve(Geometry.MirrorPt(item.PointAtStart, mirrorPlaneEquation), Geometry.MirrorPt(item.PointAtEnd, mirrorPlaneEquation)));
 
-            foreach (var item in barsCurveT)
-                barsCurveTMirror.Add(new LineCurve(Geometry.MirrorPt(item.PointAtStart, mirrorPlaneEquation), Geometry.MirrorPt(item.PointAtEnd, mirrorPlaneEquation)));
+            foreach (var item in barsCompression)
+                barsCompressionMirror.Add(new LineCurve(Geometry.MirrorPt(item.PointAtStart, mirrorPlaneEquation), Geometry.MirrorPt(item.PointAtEnd, mirrorPlaneEquation)));
 
-            foreach (var item in barsCurveTB)
-                barsCurveTBMirror.Add(new LineCurve(Geometry.MirrorPt(item.PointAtStart, mirrorPlaneEquation), Geometry.MirrorPt(item.PointAtEnd, mirrorPlaneEquation)));
+            foreach (var item in barsTension)
+                barsTensionMirror.Add(new LineCurve(Geometry.MirrorPt(item.PointAtStart, mirrorPlaneEquation), Geometry.MirrorPt(item.PointAtEnd, mirrorPlaneEquation)));
 
-            foreach (var point in nodesC)
-                nodesCurveCMirror.Add(Geometry.MirrorPt(point, mirrorPlaneEquation));
+            foreach (var point in nodes)
+                nodesMirror.Add(Geometry.MirrorPt(point, mirrorPlaneEquation));
 
             // Circles are built from the combined point list, so they cover both the original and
             // the mirrored nodes.
             if (nodalRadius > 0.0)
-                foreach (var point in nodesCurveCMirror)
-                    nodesCirclesCMirror.Add(new Circle(new Plane(point, cameraDirection), nodalRadius));
+                foreach (var point in nodesMirror)
+                    nodesCirclesMirror.Add(new Circle(new Plane(point, cameraDirection), nodalRadius));
 
             if (nodalRadius > 0.0)
-                DA.SetDataList(0, nodesCirclesCMirror);
+                DA.SetDataList(0, nodesCirclesMirror);
             else 
-                DA.SetDataList(0, nodesCurveCMirror);
+                DA.SetDataList(0, nodesMirror);
 
             DA.SetDataList(1, curveForcesExtMirror);
             DA.SetDataList(2, curveForcesIntMirror);
-            DA.SetDataList(3, barsCurveTMirror);
-            DA.SetDataList(4, barsCurveTBMirror);
+            DA.SetDataList(3, barsCompressionMirror);
+            DA.SetDataList(4, barsTensionMirror);
         } 
         else 
         {
             if (nodalRadius > 0.0)
-                DA.SetDataList(0, nodesCirclesC);
+                DA.SetDataList(0, nodesCircles);
             else
-                DA.SetDataList(0, nodesC);
+                DA.SetDataList(0, nodes);
 
             DA.SetDataList(1, curveForcesExt);
             DA.SetDataList(2, curveForcesInt);
-            DA.SetDataList(3, barsCurveT);
-            DA.SetDataList(4, barsCurveTB);
+            DA.SetDataList(3, barsCompression);
+            DA.SetDataList(4, barsTension);
         }
     }
 

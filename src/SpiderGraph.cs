@@ -14,7 +14,7 @@ namespace LibraGH.Integration {
 			// Eight axes, 45 degrees apart.
 			double angle = Math.PI / 4.0;
 			var ts = new TextGoo[16];
-			var text_entitys = new List<TextEntity>();
+			var text_entities = new List<TextEntity>();
 			var nw = new double[8];
 
 			Point3d[][] grid = new Point3d[5][];
@@ -75,8 +75,8 @@ namespace LibraGH.Integration {
 						ts[j * 2 + 1] = new TextGoo(text_3d_n);
 						var t = new TextEntity() { Plane = data_plane, Text = tups[j].Item1 };
 						var t2 = new TextEntity() { Plane = data_plane2, Text = "{" + tups[j].Item2 + "}" };
-						text_entitys.Add(t);
-						text_entitys.Add(t2);
+						text_entities.Add(t);
+						text_entities.Add(t2);
 
 					}
 				}
@@ -98,7 +98,7 @@ namespace LibraGH.Integration {
 				if (i == 7) scores[8] = scores[0];
 			}
 
-			return new Tuple<Point3d[][], Point3d[][], Point3d[], TextGoo[], List<TextEntity>>(grid, center_lines, scores, ts, text_entitys);
+			return new Tuple<Point3d[][], Point3d[][], Point3d[], TextGoo[], List<TextEntity>>(grid, center_lines, scores, ts, text_entities);
 		}
 	}
 }

@@ -28,23 +28,23 @@ namespace LibraGH.Integration
         protected override void Layout()
         {
             base.Layout();
-            Rectangle rec0 = GH_Convert.ToRectangle(Bounds);
+            Rectangle bounds = GH_Convert.ToRectangle(Bounds);
             // Grows the node by 95 pixels to make room for three button rows under the normal
             // body.
-            rec0.Height += 95; // + buttom
-            Bounds = rec0;
+            bounds.Height += 95;
+            Bounds = bounds;
             ButtonBounds = new Rectangle[3];
             for (int i = 2; i >= 0; i--)
             {
-                Rectangle x1 = rec0;
+                Rectangle button = bounds;
                 // Button i sits 31*(i+1) above the bottom, so index 2 is the top button and index
                 // 0 the bottom one. The three 31-pixel rows use 93 of the 95 added pixels.
-                x1.Y = x1.Bottom - 31 * (i + 1);
-                x1.Height = 30;
+                button.Y = button.Bottom - 31 * (i + 1);
+                button.Height = 30;
                 // Shrinks each 30-pixel row by 2 on every side, leaving 26-pixel buttons with a
                 // 4-pixel gap between neighbours.
-                x1.Inflate(-2, -2);
-                ButtonBounds[i] = x1;
+                button.Inflate(-2, -2);
+                ButtonBounds[i] = button;
             }
         }
 
@@ -56,39 +56,39 @@ namespace LibraGH.Integration
             base.Render(canvas, graphics, channel);
             if (channel == GH_CanvasChannel.Objects)
             {
-                GH_Capsule b;
+                GH_Capsule entropyRateButton;
                 // Black means the range is shown, and the label names what a click will do next.
                 if (((TwoButtonComponent)this.Owner).VizDomainEntR == true)
                 {
-                    b = GH_Capsule.CreateTextCapsule(ButtonBounds[2],ButtonBounds[2],GH_Palette.Black,"Hide Entropy Rate Domain",2,0);
+                    entropyRateButton = GH_Capsule.CreateTextCapsule(ButtonBounds[2],ButtonBounds[2],GH_Palette.Black,"Hide Entropy Rate Domain",2,0);
                 } else
                 {
-                    b = GH_Capsule.CreateTextCapsule(ButtonBounds[2], ButtonBounds[2], GH_Palette.Grey, "Show Entropy Rate Domain", 2, 0);
+                    entropyRateButton = GH_Capsule.CreateTextCapsule(ButtonBounds[2], ButtonBounds[2], GH_Palette.Grey, "Show Entropy Rate Domain", 2, 0);
                 }
-                GH_Capsule c;
+                GH_Capsule constructabilityButton;
                 if (((TwoButtonComponent)this.Owner).VizDomainConstruct == true)
                 {
-                    c = GH_Capsule.CreateTextCapsule(ButtonBounds[1], ButtonBounds[1], GH_Palette.Black, "Hide Constructability Domain", 2, 0);
+                    constructabilityButton = GH_Capsule.CreateTextCapsule(ButtonBounds[1], ButtonBounds[1], GH_Palette.Black, "Hide Constructability Domain", 2, 0);
                 } else
                 {
-                    c = GH_Capsule.CreateTextCapsule(ButtonBounds[1], ButtonBounds[1], GH_Palette.Grey, "Show Constructability Domain", 2, 0);
+                    constructabilityButton = GH_Capsule.CreateTextCapsule(ButtonBounds[1], ButtonBounds[1], GH_Palette.Grey, "Show Constructability Domain", 2, 0);
                 }
-                GH_Capsule b1;
+                GH_Capsule constrainedButton;
                 if (((TwoButtonComponent)this.Owner).VizDomainConstrained == true)
                 {
-                    b1 = GH_Capsule.CreateTextCapsule(ButtonBounds[0], ButtonBounds[0], GH_Palette.Black, "Hide Constrained Domain", 2, 0);
+                    constrainedButton = GH_Capsule.CreateTextCapsule(ButtonBounds[0], ButtonBounds[0], GH_Palette.Black, "Hide Constrained Domain", 2, 0);
                 } else
                 {
-                    b1 = GH_Capsule.CreateTextCapsule(ButtonBounds[0], ButtonBounds[0], GH_Palette.Grey, "Show Constrained Domain", 2, 0);
+                    constrainedButton = GH_Capsule.CreateTextCapsule(ButtonBounds[0], ButtonBounds[0], GH_Palette.Grey, "Show Constrained Domain", 2, 0);
                 }
-                b.Render(graphics, Selected, Owner.Locked, false);
-                c.Render(graphics, Selected, Owner.Locked, false);
-                b1.Render(graphics, Selected, Owner.Locked, false);
+                entropyRateButton.Render(graphics, Selected, Owner.Locked, false);
+                constructabilityButton.Render(graphics, Selected, Owner.Locked, false);
+                constrainedButton.Render(graphics, Selected, Owner.Locked, false);
                 // Capsules are created on every render, so each one is disposed straight after
                 // drawing.
-                b.Dispose();
-                c.Dispose();
-                b1.Dispose();
+                entropyRateButton.Dispose();
+                constructabilityButton.Dispose();
+                constrainedButton.Dispose();
             }
         }
 
@@ -100,22 +100,22 @@ namespace LibraGH.Integration
             {
                 if (e.Button == MouseButtons.Left)
                 {
-                    RectangleF x1 = ButtonBounds[2];
-                    RectangleF x2 = ButtonBounds[1];
-                    RectangleF x3 = ButtonBounds[0];
+                    RectangleF entropyRateBounds = ButtonBounds[2];
+                    RectangleF constructabilityBounds = ButtonBounds[1];
+                    RectangleF constrainedBounds = ButtonBounds[0];
                     // Each button is tested separately. Because the rectangles do not overlap, one
                     // click flips at most one setting.
-                    if (x1.Contains(e.CanvasLocation))
+                    if (entropyRateBounds.Contains(e.CanvasLocation))
                     {
                         ((TwoButtonComponent)this.Owner).VizDomainEntR = !((TwoButtonComponent)this.Owner).VizDomainEntR;
                         ((TwoButtonComponent)this.Owner).ForceExpireSolution();
                     }
-                    if (x2.Contains(e.CanvasLocation))
+                    if (constructabilityBounds.Contains(e.CanvasLocation))
                     {
                         ((TwoButtonComponent)this.Owner).VizDomainConstruct = !((TwoButtonComponent)this.Owner).VizDomainConstruct;
                         ((TwoButtonComponent)this.Owner).ForceExpireSolution();
                     }
-                    if (x3.Contains(e.CanvasLocation))
+                    if (constrainedBounds.Contains(e.CanvasLocation))
                     {
                         ((TwoButtonComponent)this.Owner).VizDomainConstrained = !((TwoButtonComponent)this.Owner).VizDomainConstrained;
                         ((TwoButtonComponent)this.Owner).ForceExpireSolution();
