@@ -8,7 +8,6 @@ using Grasshopper.GUI;
 using Grasshopper.Kernel.Attributes;
 using static LibraLib.Model;
 using Grasshopper.GUI.Canvas;
-using System.Diagnostics.CodeAnalysis;
 
 namespace LibraGH.Integration
 {
@@ -24,7 +23,6 @@ namespace LibraGH.Integration
         private readonly GH_Exposure exposure = GH_Exposure.hidden;
         private readonly Bitmap icon = null;
 
-        [SuppressMessage("Style", "IDE0060", MessageId = "_message", Justification = "later")]
         public BaseComponent(string _componentName, string _nickname, string _description, ComponentCategory _subcategory, GH_Exposure _exposure, Bitmap _icon)
             : base(_componentName, _nickname, _description, "LibraGH", _subcategory.ToString())
         {
