@@ -73,22 +73,11 @@ namespace LibraGH.Integration
         }
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
-            // The component is drawn once normally. On the Objects channel, where the body is
-            // drawn, it is drawn again with the teal palette before the button is drawn.
+            // The base attributes draw the body with the teal palette and restore the global
+            // palette, so the button drawn on top on the Objects channel uses its own palette.
             base.Render(canvas, graphics, channel);
             if (channel == GH_CanvasChannel.Objects)
             {
-                var palette = GH_Skin.palette_normal_standard;
-                GH_Skin.palette_normal_standard = new GH_PaletteStyle(
-                    System.Drawing.Color.FromArgb(115, 173, 175),
-                    System.Drawing.Color.Black,
-                    System.Drawing.Color.Black);
-
-                base.Render(canvas, graphics, channel);
-                // The global palette is restored before the capsule is drawn, so the button uses
-                // its own palette.
-                GH_Skin.palette_normal_standard = palette;
-
                 GH_Capsule capsule;
                 if ((Owner as OneButtonComponent).toggleDataSource)
                 {
